@@ -1,0 +1,15 @@
+using Entities.SAINTEntities;
+
+namespace Repository.SACONVRepository
+{
+    /// <summary>
+    /// Covenants (SACONV).
+    /// </summary>
+    public interface ISACONVRepository
+    {
+        /// <summary>
+        /// Looks up one covenant by its code.
+        /// </summary>
+        Task<(SACONVEntity, bool, string)> SearchCovenantByCodConv(string codConv);
+    }
+}
