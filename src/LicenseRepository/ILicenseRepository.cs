@@ -7,11 +7,11 @@ namespace Repository.LicenseRepository
     /// </summary>
     public interface ILicenseRepository
     {
-        Task<(bool, string)> SaveLicense(int appID, string token);
+        Task<(bool Success, string Message)> SaveLicense(int appID, string token);
         /// <summary>
         /// Returns the token for appID, a flag and a message.
         /// </summary>
-        Task<(string, bool, string)> GetTokenByAppID(int appID);
-        Task<(ServerInfoDto, bool, string)> GetServerInfo();
+        Task<(string Token, bool Success, string Message)> GetTokenByAppID(int appID);
+        Task<(ServerInfoDto, bool Success, string Message)> GetServerInfo();
     }
 }

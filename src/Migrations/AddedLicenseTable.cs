@@ -11,5 +11,9 @@ namespace Repository.Migrations
     [Migration("20260203151852_AddedLicenseTable")]
     public partial class AddedLicenseTable : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+        }
     }
 }

@@ -8,7 +8,11 @@ using Repository.DBContextFolder;
 
 namespace Repository.Migrations
 {
+    [DbContext(typeof(ApplicationDbContext))]
     partial class ApplicationDbContextModelSnapshot : ModelSnapshot
     {
+        protected override void BuildModel(ModelBuilder modelBuilder)
+        {
+        }
     }
 }

@@ -7,5 +7,9 @@ namespace Repository.Migrations
     /// <inheritdoc />
     public partial class ModifyPaymentVouchers : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+        }
     }
 }

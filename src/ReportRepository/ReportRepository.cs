@@ -5,19 +5,6 @@ using Repository.DBContextFolder;
 
 namespace Repository.ReportRepository
 {
-    /// <summary>
-    /// Every method returns a success flag and an error message; callers must check the flag rather
-    /// than expect exceptions.
-    /// </summary>
-    public interface IReportRepository
-    {
-        Task<(bool, string)> AddReport(ReportEntity reportEntity);
-        Task<(bool, string)> UpdateReport(ReportEntity reportEntity);
-        Task<(bool, string)> DeleteReport(int id);
-        Task<(ReportEntity?, bool, string)> GetReportById(int id);
-        Task<(ReportEntity?, bool, string)> GetReportByName(string name);
-        Task<(ICollection<ReportEntity>?, bool, string)> GetAllReports();
-    }
     public class ReportRepository : IReportRepository
     {
         private readonly ILifetimeScope _scope;

@@ -5,14 +5,6 @@ using Repository.DBContextFolder;
 
 namespace Repository.SAACAMPOSRepository
 {
-    /// <summary>
-    /// Lookups report failure through the tuple instead of throwing; a null entity with a true flag
-    /// means no row matched.
-    /// </summary>
-    public interface ISAACAMPOSRepository
-    {
-        Task<(SAACAMPOSEntity?, bool, string)> GetSAACAMPOByCodTblAndNumGrp(string codTbl, int numGrp);
-    }
     public class SAACAMPOSRepository : ISAACAMPOSRepository
     {
         private readonly ILifetimeScope _scope;

@@ -22,7 +22,7 @@ namespace Repository.SAACXPRepository
         /// </summary>
         Task<(bool, string)> ReverseIVAWithholding(string numeroR);
         Task<(bool, string)> ReverseISLRWithholding(string numeroR);
-        Task<(decimal, decimal, bool, string)> GetAdvancesByCodProv(string codProv);
+        Task<(decimal balance, decimal balanceDs, bool success, string message)> GetAdvancesByCodProv(string codProv);
         Task<(ICollection<AccountStateDto>, bool, string)> GetAccountState(string codProv, DateTime dateFrom, DateTime dateTo);
         Task<(ICollection<PendingDocumentsDto>, bool, string)> GetDocumentsPendingToPay(string codProv);
         Task<(ICollection<PendingDocumentsDto>, bool, string)> GetAdvancesPendingToTake(string codProv, DateTime dateFrom, DateTime dateTo);

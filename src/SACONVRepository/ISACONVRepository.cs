@@ -10,6 +10,6 @@ namespace Repository.SACONVRepository
         /// <summary>
         /// Looks up one covenant by its code.
         /// </summary>
-        Task<(SACONVEntity, bool, string)> SearchCovenantByCodConv(string codConv);
+        Task<(SACONVEntity result, bool success, string exMsg)> SearchCovenantByCodConv(string codConv);
     }
 }

@@ -11,11 +11,11 @@ namespace Repository.SADEPORepository
         /// <summary>
         /// Paged by skip. The int is the total count.
         /// </summary>
-        Task<(ObservableCollection<SADEPOEntity>, int)> GetAllActiveWarehouses(int skip, string filter);
+        Task<(ObservableCollection<SADEPOEntity> Warehouses, int BulkNumber)> GetAllActiveWarehouses(int skip, string filter);
         /// <summary>
         /// Filters active warehouses by branch ID.
         /// </summary>
-        Task<(ObservableCollection<SADEPOEntity>, bool, string)> GetAllActiveWarehousesByBranchID(int branchID);
-        Task<(SADEPOEntity, bool, string)> SearchByCodDepo(string codDepo);
+        Task<(ObservableCollection<SADEPOEntity> Collection, bool Success, string ErrorMessage)> GetAllActiveWarehousesByBranchID(int branchID);
+        Task<(SADEPOEntity Item, bool Success, string ErrorMessage)> SearchByCodDepo(string codDepo);
     }
 }

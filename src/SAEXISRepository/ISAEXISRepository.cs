@@ -7,7 +7,7 @@ namespace Repository.SAEXISRepository
     /// </summary>
     public interface ISAEXISRepository
     {
-        Task<(ICollection<SearchWarehouseDto>, bool, string)> GetAllWarehousesInformationByCodProdAndBranchID(string codProd, int branchID);
+        Task<(ICollection<SearchWarehouseDto> Data, bool Success, string ErrorMessage)> GetAllWarehousesInformationByCodProdAndBranchID(string codProd, int branchID);
         /// <summary>
         /// Moves stock from codUbicF to codUbicT. itIsUnity selects which unit the quantity is
         /// counted in.

@@ -7,9 +7,9 @@ namespace Repository.SAFACTRepository
     /// </summary>
     public interface ISAFACTRepository
     {
-        Task<(bool, string)> DeleteInvoiceFile(string numeroD, string tipoFac);
-        Task<(bool, string)> InsertNewInvoiceFile(SAFACTEntity safact);
-        (ICollection<SAFACTEntity>, int) GetAllDocumentsByDocumentTypeAndFilter(string tipoFac, int branchID, int skip, string filter);
+        Task<(bool success, string message)> DeleteInvoiceFile(string numeroD, string tipoFac);
+        Task<(bool success, string message)> InsertNewInvoiceFile(SAFACTEntity safact);
+        (ICollection<SAFACTEntity> facturas, int cantidad) GetAllDocumentsByDocumentTypeAndFilter(string tipoFac, int branchID, int skip, string filter);
         /// <summary>
         /// Looks up one document by type and invoice number.
         /// </summary>

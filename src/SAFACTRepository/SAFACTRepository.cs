@@ -1,6 +1,5 @@
 using Autofac;
 using Repository.DBContextFolder;
-using Repository.IRepositories;
 using Entities.SAINTEntities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;

@@ -2,7 +2,6 @@ using Autofac;
 using Entities.SAINTEntities;
 using Entities.SAINTDtos;
 using Repository.DBContextFolder;
-using Repository.IRepositories;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;
 

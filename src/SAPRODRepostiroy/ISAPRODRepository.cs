@@ -10,7 +10,7 @@ namespace Repository.SAPRODRepostiroy
         /// <summary>
         /// Paged by skip. The int is the total count.
         /// </summary>
-        Task<(ICollection<SAPRODEntity>, int)> GetAllActiveProducts(int skip, string filter);
+        Task<(ICollection<SAPRODEntity> allActiveProducts, int productsCount)> GetAllActiveProducts(int skip, string filter);
         ICollection<SAPRODEntity> FindByCodProd(string codProd);
         ICollection<SAPRODEntity> FindByDescrip(string descrip);
         /// <summary>

@@ -11,7 +11,7 @@ namespace Repository.SASERVRepository
         /// <summary>
         /// Paged by skip. The int is the total count.
         /// </summary>
-        Task<(ObservableCollection<SASERVEntity>, int)> GetAllActiveServices(int skip, string filter);
+        Task<(ObservableCollection<SASERVEntity> sasservCol, int count)> GetAllActiveServices(int skip, string filter);
 
         /// <summary>
         /// Returns a collection rather than one entity.

@@ -10,10 +10,10 @@ namespace Repository.SATARJRepository
         /// <summary>
         /// type is optional. Null does not filter by type.
         /// </summary>
-        Task<(ICollection<SATARJEntity>, bool, string)> SearchPaymentInstrumentsByFilter(string filter, int skip, int? type);
+        Task<(ICollection<SATARJEntity> satarjCollection, bool success, string message)> SearchPaymentInstrumentsByFilter(string filter, int skip, int? type);
         /// <summary>
         /// Looks up one instrument by its code.
         /// </summary>
-        Task<(SATARJEntity, bool, string)> SearchPaymentInstrumentByCodTarj(string codTarj);
+        Task<(SATARJEntity entity, bool success, string message)> SearchPaymentInstrumentByCodTarj(string codTarj);
     }
 }

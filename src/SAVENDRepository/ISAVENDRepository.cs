@@ -7,10 +7,10 @@ namespace Repository.SAVENDRepository
     /// </summary>
     public interface ISAVENDRepository
     {
-        Task<(SAVENDEntity, bool, string)> GetSellerByCodVend(string codVend);
+        Task<(SAVENDEntity entity, bool success, string message)> GetSellerByCodVend(string codVend);
         /// <summary>
         /// Paged by skip. The int is the total count.
         /// </summary>
-        Task<(ICollection<SAVENDEntity>, int, bool, string)> GetAllSellersWithFilterAsync(string filter, int skip);
+        Task<(ICollection<SAVENDEntity> savendCollection, int count, bool success, string message)> GetAllSellersWithFilterAsync(string filter, int skip);
     }
 }

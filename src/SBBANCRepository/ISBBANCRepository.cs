@@ -10,6 +10,6 @@ namespace Repository.SBBANCRepository
         /// <summary>
         /// Looks up one bank by its code.
         /// </summary>
-        Task<(SBBANCEntity, bool, string)> GetByCodBanc(string codBanc);
+        Task<(SBBANCEntity entity, bool success, string message)> GetByCodBanc(string codBanc);
     }
 }

@@ -7,10 +7,10 @@ namespace Repository.SBCTASRepository
     /// </summary>
     public interface ISBCTASRepository
     {
-        Task<(ICollection<SBCTASEntity>, bool, string)> SearchBankAccountsByFilter(string filter, int skip, int? type);
+        Task<(ICollection<SBCTASEntity> sbctasCollection, bool success, string message)> SearchBankAccountsByFilter(string filter, int skip, int? type);
         /// <summary>
         /// isBank is optional, and narrows the lookup to bank accounts.
         /// </summary>
-        Task<(SBCTASEntity, bool, string)> SearchBankAccountByCodCta(string codCta, short? isBank);
+        Task<(SBCTASEntity entity, bool success, string message)> SearchBankAccountByCodCta(string codCta, short? isBank);
     }
 }

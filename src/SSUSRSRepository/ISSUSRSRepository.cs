@@ -11,7 +11,7 @@ namespace Repository.SSUSRSRepository
         /// <summary>
         /// Checks the given credentials and returns an int and a message.
         /// </summary>
-        Task<(int, string)> VerificateLogin(NetworkCredential credential);
+        Task<(int success, string message)> VerificateLogin(NetworkCredential credential);
         Task<SSUSRSEntity> GetUserByCodProd(string codUsua);
         /// <summary>
         /// Returns three ints per field for a user level on one table.

@@ -1,0 +1,6 @@
+namespace Entities.APPDtos.CXC
+{
+    public class PendingDocumentsDto
+    {
+    }
+}

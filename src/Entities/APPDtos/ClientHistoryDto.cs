@@ -1,0 +1,6 @@
+namespace Entities.APPDtos
+{
+    public class ClientHistoryDto
+    {
+    }
+}

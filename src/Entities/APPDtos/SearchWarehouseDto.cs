@@ -1,0 +1,7 @@
+namespace Entities.APPDtos
+{
+    public class SearchWarehouseDto
+    {
+        public decimal TotalExistence { get; set; }
+    }
+}

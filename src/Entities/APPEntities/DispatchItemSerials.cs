@@ -1,0 +1,6 @@
+namespace Entities.APPEntities
+{
+    public class DispatchItemSerials
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Entities.APPEntities
+{
+    public enum DispatchStatus
+    {
+        PENDIENTE,
+        COMPLETO,
+        ANULADO
+    }
+}

@@ -1,0 +1,7 @@
+namespace Entities.SAINTDtos
+{
+    public class VW_ADM_INSTANCIASEntity
+    {
+        public string? CodInst { get; set; }
+    }
+}

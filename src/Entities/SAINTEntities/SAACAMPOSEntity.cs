@@ -1,0 +1,8 @@
+namespace Entities.SAINTEntities
+{
+    public class SAACAMPOSEntity
+    {
+        public string? CodTbl { get; set; }
+        public int NumGrp { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Entities.SAINTEntities
+{
+    public class SAITCVEntity
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Entities.SAINTEntities
+{
+    public class SARGORETEntity
+    {
+        public string? CodTaxs { get; set; }
+        public decimal Desde { get; set; }
+        public decimal Hasta { get; set; }
+        public decimal Monto { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Entities.SAINTEntities
+{
+    public class SATARJEntity
+    {
+        public string? CodTarj { get; set; }
+        public string? Descrip { get; set; }
+        public short TipoIns { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Entities.SAINTEntities
+{
+    public class SAVENDEntity
+    {
+        public string? CodVend { get; set; }
+        public string? Descrip { get; set; }
+    }
+}

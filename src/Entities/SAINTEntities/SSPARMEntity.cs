@@ -1,0 +1,9 @@
+namespace Entities.SAINTEntities
+{
+    public class SSPARMEntity
+    {
+        public string? CodParm { get; set; }
+        public int Modulo { get; set; }
+        public int Parametro { get; set; }
+    }
+}
