@@ -2,6 +2,7 @@ namespace Entities.SAINTDtos
 {
     public class VW_ADM_INSTANCIASEntity
     {
-        public string? CodInst { get; set; }
+        public int CodInst { get; set; }
+        public string? ORDERBYFIELD { get; set; }
     }
 }

@@ -2,9 +2,9 @@ namespace Entities.SAINTEntities
 {
     public class SACORRELSISEntity
     {
-        public string? FieldName { get; set; }
-        public string? LenCorrel { get; set; }
+        public string FieldName { get; set; } = string.Empty;
         public string? Prefijo { get; set; }
-        public string? ValueInt { get; set; }
+        public int ValueInt { get; set; }
+        public int LenCorrel { get; set; }
     }
 }

@@ -2,8 +2,8 @@ namespace Entities.SAINTEntities
 {
     public class SADEPOEntity
     {
-        public short Activo { get; set; }
-        public string? CodUbic { get; set; }
+        public string CodUbic { get; set; } = string.Empty;
         public string? Descrip { get; set; }
+        public short Activo { get; set; }
     }
 }

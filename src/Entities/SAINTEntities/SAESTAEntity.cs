@@ -2,7 +2,7 @@ namespace Entities.SAINTEntities
 {
     public class SAESTAEntity
     {
+        public string CodEsta { get; set; } = null!;
         public string? Descrip { get; set; }
-        public string? CodEsta { get; set; }
     }
 }

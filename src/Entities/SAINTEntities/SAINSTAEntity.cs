@@ -2,5 +2,6 @@ namespace Entities.SAINTEntities
 {
     public class SAINSTAEntity
     {
+        public int CodInst { get; set; }
     }
 }

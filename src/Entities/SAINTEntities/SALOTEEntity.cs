@@ -2,15 +2,16 @@ namespace Entities.SAINTEntities
 {
     public class SALOTEEntity
     {
+        public string? CodSucu { get; set; }
+        public string CodProd { get; set; } = string.Empty;
+        public string CodUbic { get; set; } = string.Empty;
+        public string NroLote { get; set; } = string.Empty;
+        public string? PuestoI { get; set; }
         public decimal Cantidad { get; set; }
         public decimal CantidadU { get; set; }
-        public string? CodProd { get; set; }
-        public int CodSucu { get; set; }
-        public string? CodUbic { get; set; }
         public decimal Costo { get; set; }
         public DateTime FechaE { get; set; }
         public DateTime FechaV { get; set; }
-        public string? NroLote { get; set; }
         public decimal Precio1 { get; set; }
         public decimal Precio2 { get; set; }
         public decimal Precio3 { get; set; }
@@ -24,6 +25,5 @@ namespace Entities.SAINTEntities
         public decimal PrecioUI1 { get; set; }
         public decimal PrecioUI2 { get; set; }
         public decimal PrecioUI3 { get; set; }
-        public short PuestoI { get; set; }
     }
 }

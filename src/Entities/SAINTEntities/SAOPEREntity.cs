@@ -2,8 +2,8 @@ namespace Entities.SAINTEntities
 {
     public class SAOPEREntity
     {
-        public string? CodOper { get; set; }
+        public string CodOper { get; set; } = null!;
         public string? Descrip { get; set; }
-        public int Rango { get; set; }
+        public string? Rango { get; set; }
     }
 }

@@ -2,9 +2,9 @@ namespace Entities.SAINTEntities
 {
     public class SASERIEntity
     {
-        public string? CodProd { get; set; }
-        public int CodSucu { get; set; }
-        public string? CodUbic { get; set; }
-        public string? NroSerial { get; set; }
+        public string? CodSucu { get; set; }
+        public string CodProd { get; set; } = string.Empty;
+        public string NroSerial { get; set; } = string.Empty;
+        public string CodUbic { get; set; } = string.Empty;
     }
 }

@@ -2,7 +2,10 @@ namespace Entities.SAINTEntities
 {
     public class SSFLDSEntity
     {
-        public int CodNivl { get; set; }
-        public string? Tabla { get; set; }
+        public string CodNivl { get; set; } = null!;
+        public string Tabla { get; set; } = null!;
+        public int NCampo { get; set; }
+        public int Activo { get; set; }
+        public int Editable { get; set; }
     }
 }

@@ -2,9 +2,9 @@ namespace Entities.SAINTEntities
 {
     public class SSPARDEntity
     {
-        public string? CodParm { get; set; }
+        public string CodParm { get; set; } = null!;
         public int Modulo { get; set; }
-        public short NoData { get; set; }
         public int Parametro { get; set; }
+        public int NoData { get; set; }
     }
 }

@@ -2,17 +2,15 @@ namespace Entities.APPDtos.CXC.DocumentDetailed
 {
     public class DocumentDetailedDto
     {
-        public string? CodOper { get; set; }
-        public string? DescripProveedor { get; set; }
+        public int NroUnico { get; set; }
+        public string? TipoDoc { get; set; }
+        public string? NroCtrol { get; set; }
+        public string? NumeroD { get; set; }
         public string? Detalle { get; set; }
-        public DateTime Emision { get; set; }
-        public decimal Factor { get; set; }
-        public decimal Fletes { get; set; }
         public string? ID3 { get; set; }
-        public List<DocumentDetailedItemDto> Items { get; set; }
-        public decimal MtoTax { get; set; }
+        public string? DescripProveedor { get; set; }
+        public string? RepresentateProveedor { get; set; }
         public string? Nota1 { get; set; }
-        public string? Nota10 { get; set; }
         public string? Nota2 { get; set; }
         public string? Nota3 { get; set; }
         public string? Nota4 { get; set; }
@@ -21,18 +19,20 @@ namespace Entities.APPDtos.CXC.DocumentDetailed
         public string? Nota7 { get; set; }
         public string? Nota8 { get; set; }
         public string? Nota9 { get; set; }
-        public string? NroCtrol { get; set; }
-        public int NroUnico { get; set; }
-        public string? NumeroD { get; set; }
-        public List<DocumentDetailedPaymentInstrumentDto> PaymentInstruments { get; set; }
-        public string? Posteo { get; set; }
-        public decimal PrimerDescto { get; set; }
-        public string? RepresentateProveedor { get; set; }
-        public decimal SegundoDescto { get; set; }
+        public string? Nota10 { get; set; }
+        public DateTime Posteo { get; set; }
+        public DateTime Emision { get; set; }
+        public DateTime Vence { get; set; }
+        public string? CodOper { get; set; }
+        public decimal Factor { get; set; }
         public decimal Subtotal { get; set; }
+        public decimal PrimerDescto { get; set; }
+        public decimal SegundoDescto { get; set; }
+        public decimal Fletes { get; set; }
         public decimal TExento { get; set; }
         public decimal TGravable { get; set; }
-        public string? TipoDoc { get; set; }
-        public DateTime Vence { get; set; }
+        public decimal MtoTax { get; set; }
+        public List<DocumentDetailedItemDto> Items { get; set; } = new List<DocumentDetailedItemDto>();
+        public List<DocumentDetailedPaymentInstrumentDto> PaymentInstruments { get; set; } = new List<DocumentDetailedPaymentInstrumentDto>();
     }
 }
