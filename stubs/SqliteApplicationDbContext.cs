@@ -25,18 +25,16 @@ namespace Stubs
         }
 
         /// <summary>
-        /// The host's views become plain tables of the same name and columns, so rows can be put in them.
+        /// EnsureCreated makes the host's tables here too, and each view as a plain table of the
+        /// same name and columns, so rows can be put in them.
         /// </summary>
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             base.OnModelCreating(modelBuilder);
             foreach (var entityType in modelBuilder.Model.GetEntityTypes())
             {
-                var view = entityType.GetViewName();
-                if (view != null)
-                {
-                    modelBuilder.Entity(entityType.ClrType).ToView(null).ToTable(view);
-                }
+                var table = entityType.GetViewName() ?? entityType.GetTableName();
+                modelBuilder.Entity(entityType.ClrType).ToView(null).ToTable(table, t => t.ExcludeFromMigrations(false));
             }
         }
 

@@ -34,11 +34,12 @@ namespace Repository.Tests
         [Fact]
         public void ConnectsWithTheDecryptedConnectionString_AndThrowsWithoutTheFile()
         {
-            const string connection = "Server=localhost;Database=Empresa;User Id=sa;Password=Clave.123;TrustServerCertificate=True";
+            const string connection = "Data Source=localhost;Initial Catalog=Empresa;User ID=sa;Password=Clave.123;Trust Server Certificate=True";
             WriteConfig(connection);
             using (var context = new ApplicationDbContext())
             {
-                Assert.Equal(connection, context.Database.GetConnectionString());
+                // EF Core only adds its Application Name after the text of the file.
+                Assert.StartsWith(connection + ";", context.Database.GetConnectionString());
             }
 
             File.Delete(ConfigFile);

@@ -2,6 +2,5 @@ namespace Entities.SAINTEntities
 {
     public class SAINSTAEntity
     {
-        public int CodInst { get; set; }
     }
 }
