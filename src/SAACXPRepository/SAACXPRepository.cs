@@ -1661,7 +1661,7 @@ AND SC.EsReten = 1
                     // back.
                     var documentOrigin = await _dbContext.SAACXP.FirstOrDefaultAsync(e => e.NroUnico == document.NroRegi);
                     documentOrigin.Saldo += document.Monto;
-                    documentOrigin.SaldoMEx += documentOrigin.Saldo / documentOrigin.Factor;
+                    documentOrigin.SaldoMEx += document.Monto / documentOrigin.Factor;
                     // RetenIVA is set to zero, not reduced by this withholding's share.
                     documentOrigin.RetenIVA = 0;
                     _dbContext.SAACXP.Update(documentOrigin);
@@ -1732,7 +1732,7 @@ AND SC.EsReten = 1
                 {
                     var documentOrigin = await _dbContext.SAACXP.FirstOrDefaultAsync(e => e.NroUnico == document.NroRegi);
                     documentOrigin.Saldo += document.Monto;
-                    documentOrigin.SaldoMEx += documentOrigin.Saldo / documentOrigin.Factor;
+                    documentOrigin.SaldoMEx += document.Monto / documentOrigin.Factor;
                     // CancelI is reduced by each application row, one per ISLR concept.
                     documentOrigin.CancelI -= document.Monto;
                     _dbContext.SAACXP.Update(documentOrigin);
