@@ -6,10 +6,13 @@ namespace Repository.Tests
 {
     /// <summary>
     /// The job "connect through Application.cfg": the file is made with openssl as the README says.
-    /// Both cases share the one file path, so they run one after the other in this class.
+    /// The tests that write the file share its one path, so they run one after the other.
     /// </summary>
+    [Collection(ConfigFileCollection)]
     public class ConnectionTests
     {
+        public const string ConfigFileCollection = "Application.cfg";
+
         private static readonly string ConfigFile = Path.Combine(
             Directory.GetParent(Path.GetDirectoryName(AppContext.BaseDirectory)!)!.FullName, "Application.cfg");
 
