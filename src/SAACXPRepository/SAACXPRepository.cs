@@ -143,7 +143,7 @@ ORDER BY FechaE, NroUnico;
             }
         }
         /// <summary>
-        /// Sums the open advances (type 50 with Saldo above zero) for one provider, in local
+        /// Sums the open advances (type 50 with Saldo of 0.01 or more) for one provider, in local
         /// currency and in MontoMEx units.
         /// </summary>
         public async Task<(decimal balance, decimal balanceDs, bool success, string message)> GetAdvancesByCodProv(string codProv)
@@ -157,7 +157,7 @@ ORDER BY FechaE, NroUnico;
                 // from 20.010.
                 var advances = await _dbContext.SAACXP.Where(e => e.TipoCXP == "50" 
                     && e.CodProv == codProv 
-                    && e.Saldo > 0.00m)
+                    && e.Saldo >= 0.01m)
                     .Select(e => new
                     {
                         Balance = Math.Round(e.Saldo, 2),
@@ -1686,12 +1686,12 @@ AND SC.EsReten = 1
                 // The header must exist. Without it the next lookup throws and the reversal rolls
                 // back.
                 var saacxpWithholding = await _dbContext.SAACXP.FirstOrDefaultAsync(e => e.NumeroD == numeroR && e.TipoCXP == "81");
-                var sapagcxpWithholding = await _dbContext.SAPAGCXP.FirstOrDefaultAsync(e => e.NroPpal == saacxpWithholding.NroUnico);
+                var sapagcxpWithholding = await _dbContext.SAPAGCXP.Where(e => e.NroPpal == saacxpWithholding.NroUnico).ToListAsync();
                 var provider = await _dbContext.SAPROV.FirstOrDefaultAsync(e => e.CodProv == saacxpWithholding.CodProv);
 
-                // The application row is deleted before the header, so no row is left pointing to
-                // a removed header. Only the first row of the header is removed.
-                _dbContext.SAPAGCXP.Remove(sapagcxpWithholding);
+                // The application rows are deleted before the header, so no row is left pointing
+                // to a removed header.
+                _dbContext.SAPAGCXP.RemoveRange(sapagcxpWithholding);
                 await _dbContext.SaveChangesAsync();
 
                 // The provider owes the withheld amount again.
@@ -1757,12 +1757,11 @@ AND SC.EsReten = 1
                 // Any withholding header that is not type 81 with this number. It must exist, or
                 // the reversal rolls back.
                 var saacxpWithholding = await _dbContext.SAACXP.FirstOrDefaultAsync(e => e.NumeroD == numeroR && e.TipoCXP != "81" && e.EsReten == 1);
-                var sapagcxpWithholding = await _dbContext.SAPAGCXP.FirstOrDefaultAsync(e => e.NroPpal == saacxpWithholding.NroUnico);
+                var sapagcxpWithholding = await _dbContext.SAPAGCXP.Where(e => e.NroPpal == saacxpWithholding.NroUnico).ToListAsync();
                 var provider = await _dbContext.SAPROV.FirstOrDefaultAsync(e => e.CodProv == saacxpWithholding.CodProv);
 
-                // Only the first application row is removed, although there can be one per
-                // concept.
-                _dbContext.SAPAGCXP.Remove(sapagcxpWithholding);
+                // Every application row goes, one per concept.
+                _dbContext.SAPAGCXP.RemoveRange(sapagcxpWithholding);
                 await _dbContext.SaveChangesAsync();
 
                 provider.Saldo += saacxpWithholding.Monto;

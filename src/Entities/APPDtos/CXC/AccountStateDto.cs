@@ -16,7 +16,7 @@ namespace Entities.APPDtos.CXC
         // Nullable: withholding rows divide by a scalar subquery that can find no document.
         public decimal? CreditosDs { get; set; }
         public decimal SaldoAct { get; set; }
-        public decimal SaldoActDs { get; set; }
+        public decimal? SaldoActDs { get; set; }
         // Nullable: withholding rows take the Factor of the NroRegi row, which may not exist.
         public decimal? Factor { get; set; }
         public string? Observacion { get; set; }
