@@ -69,16 +69,11 @@ namespace Repository.DBContextFolder
 
             // Payment and instrument rows are only added and found by their header's number: the
             // table's own identity number keys them.
-            modelBuilder.Entity<SAPAGCXCEntity>().Property<int>("NroUnico");
-            modelBuilder.Entity<SAPAGCXCEntity>().HasKey("NroUnico");
-            modelBuilder.Entity<SAPAGCXPEntity>().Property<int>("NroUnico");
-            modelBuilder.Entity<SAPAGCXPEntity>().HasKey("NroUnico");
-            modelBuilder.Entity<SAIPACXCEntity>().Property<int>("NroUnico");
-            modelBuilder.Entity<SAIPACXCEntity>().HasKey("NroUnico");
-            modelBuilder.Entity<SAIPACXPEntity>().Property<int>("NroUnico");
-            modelBuilder.Entity<SAIPACXPEntity>().HasKey("NroUnico");
-            modelBuilder.Entity<SAIPACOMEntity>().Property<int>("NroUnico");
-            modelBuilder.Entity<SAIPACOMEntity>().HasKey("NroUnico");
+            foreach (var type in new[] { typeof(SAPAGCXCEntity), typeof(SAPAGCXPEntity), typeof(SAIPACXCEntity), typeof(SAIPACXPEntity), typeof(SAIPACOMEntity) })
+            {
+                modelBuilder.Entity(type).Property<int>("NroUnico");
+                modelBuilder.Entity(type).HasKey("NroUnico");
+            }
 
             foreach (var entityType in modelBuilder.Model.GetEntityTypes().Where(e => e.ClrType.Namespace == "Entities.SAINTEntities"))
             {
