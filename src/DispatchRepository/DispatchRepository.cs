@@ -179,6 +179,8 @@ namespace Repository.DispatchRepository
                             dbContext.RPDispatchHistory.Add(his);
                         }
                     }
+                    // A reversed document is no longer fully dispatched.
+                    q.State = (short)DispatchStatus.PENDIENTE;
                     // Nothing reaches the database until SaveChangesAsync, and the commit only
                     // follows a successful save.
                     dbContext.RPDispatch.Update(q);

@@ -318,8 +318,8 @@ AND CodClie = @p0
                                     Monto = payData.ExchangeDifference,
                                     MontoMEx = 0,
                                     MontoNeto = payData.ExchangeDifference,
-                                    Saldo = 0,
-                                    SaldoMEx = 0,
+                                    Saldo = payData.ExchangeDifference,
+                                    SaldoMEx = payData.ExchangeDifference / payData.ExchangeRate,
                                     SaldoOrg = payData.ExchangeDifference,
                                     SaldoAct = client.Saldo + payData.ExchangeDifference,
                                     TExento = payData.ExchangeDifference,
@@ -339,8 +339,7 @@ AND CodClie = @p0
 
                                 // The debit note created for a positive difference is appended as
                                 // one more detail line. The PagCXC loop below then settles it
-                                // inside this same payment, which is why its own Saldo is created
-                                // as 0.
+                                // inside this same payment, bringing its Saldo to 0.
                                 payData.PaymentDetailed.Add(new CxCPayDetailedDto
                                 {
                                     NroUnico = exchangeDifferenceOperation.NroUnico,
@@ -1617,8 +1616,8 @@ AND SC.CodClie = @CodClie";
                                     Monto = payData.ExchangeDifference,
                                     MontoMEx = payData.ExchangeDifference / payData.ExchangeRate,
                                     MontoNeto = payData.ExchangeDifference,
-                                    Saldo = 0,
-                                    SaldoMEx = 0,
+                                    Saldo = payData.ExchangeDifference,
+                                    SaldoMEx = payData.ExchangeDifference / payData.ExchangeRate,
                                     SaldoOrg = payData.ExchangeDifference,
                                     SaldoAct = client.Saldo + payData.ExchangeDifference,
                                     TExento = payData.ExchangeDifference,
@@ -2080,7 +2079,8 @@ AND SF.TipoFac = 'A'
                                 invoice.Notas8 = document.Nota8;
                                 invoice.Notas9 = document.Nota9;
                                 invoice.Notas10 = document.Nota10;
-                                invoice.FechaE = document.Emision;
+                                invoice.FechaE = document.Posteo;
+                                invoice.FechaI = document.Emision;
                                 invoice.FechaV = document.Vence;
                                 invoice.CodOper = document.CodOper;
                                 invoice.Factor = document.Factor;
@@ -2094,7 +2094,7 @@ AND SF.TipoFac = 'A'
                                 // The total is rebuilt from exempt, taxable and tax. Discounts and
                                 // freight are not included.
                                 invoice.MtoTotal = document.TExento + document.TGravable + document.MtoTax;
-                                invoice.MontoMEx = invoice.MtoTax / invoice.Factor;
+                                invoice.MontoMEx = invoice.MtoTotal / invoice.Factor;
 
 
                                 dbContext.SAFACT.Update(invoice);
@@ -2113,7 +2113,8 @@ AND SF.TipoFac = 'A'
                             documentToPay.Notas8 = document.Nota8;
                             documentToPay.Notas9 = document.Nota9;
                             documentToPay.Notas10 = document.Nota10;
-                            documentToPay.FechaE = document.Emision;
+                            documentToPay.FechaE = document.Posteo;
+                            documentToPay.FechaI = document.Emision;
                             documentToPay.FechaV = document.Vence;
                             documentToPay.CodOper = document.CodOper;
                             documentToPay.Factor = document.Factor;
@@ -2124,7 +2125,7 @@ AND SF.TipoFac = 'A'
                             documentToPay.BaseImpo = document.TGravable;
                             documentToPay.MtoTax = document.MtoTax;
                             documentToPay.Monto = document.TExento + document.TGravable + document.MtoTax;
-                            documentToPay.MontoMEx = documentToPay.MtoTax / documentToPay.Factor;
+                            documentToPay.MontoMEx = documentToPay.Monto / documentToPay.Factor;
 
 
                             dbContext.SAACXC.Update(documentToPay);

@@ -1076,6 +1076,8 @@ AND TipoCxP = '20'
 
                             // Actualizar el SaldoMEx
                             itemToPayFactor.SaldoMEx -= itemToPayAmount;
+                            // PagosA and the advance's Saldo are cut by the same local amount.
+                            provider.PagosA -= itemToPayAmount * itemToPayFactor.Factor;
                             itemToPayFactor.Saldo -= itemToPayAmount * itemToPayFactor.Factor;
                             // Math.Round with no digits rounds the foreign balance to whole units,
                             // so anything under 0.5 counts as settled here. The local leftover is
@@ -1195,8 +1197,7 @@ AND TipoCxP = '20'
         /// <summary>
         /// Records a debit note (type 21) that is applied to the listed documents in full, without
         /// withholdings, instruments or bank movements. Exchange-difference handling repeats
-        /// RegisterDocumentsPay. In the positive branch, though, the note is created already
-        /// settled while still being added to the detail lines.
+        /// RegisterDocumentsPay.
         /// </summary>
         public async Task<(int, int?, bool, string)> RegisterDebitNote(CxCPayDto payData)
         {
@@ -1208,9 +1209,8 @@ AND TipoCxP = '20'
                 int? exchangeDifferenceOperationNroUnico = null;
 
                 var provider = await _dbContext.SAPROV.FirstOrDefaultAsync(e => e.CodProv == payData.CodBene);
-                // Positive difference: a type 30 note with Saldo 0 is added as a detail line and
-                // is then paid down by the application loop below. That subtracts from a balance
-                // already at 0.
+                // Positive difference: a type 30 note with Saldo equal to the difference is added
+                // as a detail line and is then paid down to 0 by the application loop below.
                 if (payData.ApplyExchangeDifference && payData.ExchangeDifference > 0)
                 {
                     string numeroND = "N/C " + DateTime.Now.ToString("yyyyMMdd");
@@ -1232,8 +1232,8 @@ AND TipoCxP = '20'
                         Monto = payData.ExchangeDifference,
                         MontoMEx = payData.ExchangeDifference / payData.ExchangeRate,
                         MontoNeto = payData.ExchangeDifference,
-                        Saldo = 0.00m,
-                        SaldoMEx = 0.00m,
+                        Saldo = payData.ExchangeDifference,
+                        SaldoMEx = (payData.ExchangeDifference) / payData.ExchangeRate,
                         SaldoOrg = payData.ExchangeDifference,
                         SaldoAct = provider.Saldo + payData.ExchangeDifference,
                         TExento = payData.ExchangeDifference,
@@ -1948,7 +1948,7 @@ AND TipoCxP != '81'
                     // The purchase total is exempt plus taxable plus tax. Subtotal, discounts and
                     // freight are not part of it.
                     invoice.MtoTotal = document.TExento + document.TGravable + document.MtoTax;
-                    invoice.MontoMEx = invoice.MtoTax / invoice.Factor;
+                    invoice.MontoMEx = invoice.MtoTotal / invoice.Factor;
                     _dbContext.SACOMP.Update(invoice);
                     await _dbContext.SaveChangesAsync();
                 }
@@ -1980,7 +1980,7 @@ AND TipoCxP != '81'
                 // Monto is rebuilt from exempt, taxable and tax. Saldo is not touched, so the open
                 // balance no longer follows an edited total.
                 invoiceToPay.Monto = document.TExento + document.TGravable + document.MtoTax;
-                invoiceToPay.MontoMEx = invoiceToPay.MtoTax / invoiceToPay.Factor;
+                invoiceToPay.MontoMEx = invoiceToPay.Monto / invoiceToPay.Factor;
                 _dbContext.SAACXP.Update(invoiceToPay);
                 await _dbContext.SaveChangesAsync();
                 await transaction.CommitAsync();

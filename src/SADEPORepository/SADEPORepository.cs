@@ -34,16 +34,16 @@ namespace Repository.SADEPORepository
                 var dbContext = scope.Resolve<ApplicationDbContext>();
                 try
                 {
-                    var warehouses = new ObservableCollection<SADEPOEntity>(dbContext.SADEPO
-                                                                        .Where(e => e.Activo == 1 && (string.IsNullOrEmpty(filter) || ((e.CodUbic ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower()))))
+                    var query = dbContext.SADEPO
+                                         .Where(e => e.Activo == 1 && (string.IsNullOrEmpty(filter) || ((e.CodUbic ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower()))));
+                    var warehouses = new ObservableCollection<SADEPOEntity>(query
                                                                         .OrderBy(e => e.CodUbic)
                                                                         .Skip(skip)
                                                                         .Take(30)
                                                                         .ToList());
 
-                    // This is the size of this page, not the total number of matches; a value
-                    // below 30 means the last page was reached.
-                    var bulkNumber = warehouses.Count();
+                    // The count is taken before paging: it is the number of all matching warehouses.
+                    var bulkNumber = query.Count();
 
                     return (warehouses, bulkNumber);
                 }

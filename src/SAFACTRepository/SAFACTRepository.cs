@@ -109,7 +109,7 @@ namespace Repository.SAFACTRepository
             {
                 // When no document matches, invoice is null, the next line throws, and the catch
                 // block returns null.
-                var invoice = _contextDC.SAFACT.Where(e => e.TipoFac == "E" && e.NumeroD == numeroD).FirstOrDefault()!;
+                var invoice = _contextDC.SAFACT.Where(e => e.TipoFac == tipoFac && e.NumeroD == numeroD).FirstOrDefault()!;
 
                 invoice.InvoiceItems = _contextDC.SAITEMFAC.Where(e => e.NumeroD == invoice.NumeroD && e.TipoFac == tipoFac).ToList();
                 invoice.Serials = _contextDC.SASEPRFAC.Where(e => e.NumeroD == invoice.NumeroD && e.TipoFac == tipoFac).ToList();

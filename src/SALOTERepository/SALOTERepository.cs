@@ -109,7 +109,6 @@ public class SALOTERepository(ILifetimeScope scope) : ISALOTERepository
                 };
 
                 dbContext.SALOTE.Add(newTransferedBatch);
-                dbContext.SaveChanges();
             }
             else
             {
@@ -117,10 +116,9 @@ public class SALOTERepository(ILifetimeScope scope) : ISALOTERepository
                 // row being added.
                 toBatch.Cantidad = toBatch.Cantidad + quantity;
                 dbContext.SALOTE.Update(toBatch);
-                dbContext.SaveChanges();
             }
-            // The source is reduced only after the destination write is saved; each SaveChanges
-            // commits separately, so a failure here leaves the destination already credited.
+            // Both sides are saved together once the source is reduced, so a failed transfer
+            // writes nothing.
             fromBatch.Cantidad = fromBatch.Cantidad - quantity;
             dbContext.SALOTE.Update(fromBatch);
             dbContext.SaveChanges();

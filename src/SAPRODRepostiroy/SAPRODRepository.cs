@@ -75,20 +75,21 @@ public class SAPRODRepository(ILifetimeScope scope) : ISAPRODRepository
         {
             // Null text columns are replaced with an empty string and both sides lowercased, so a
             // null brand or reference never drops a row and the match ignores case.
-            var allActiveProducts = dbContext.SAPROD
+            var query = dbContext.SAPROD
                 .Where(e => e.EsEnser == 0 && e.Activo == 1 && (string.IsNullOrEmpty(filter) ||
                 (e.CodProd ?? string.Empty).ToLower().Contains(filter.ToLower()) ||
                 (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower()) ||
                 (e.Marca ?? string.Empty).ToLower().Contains(filter.ToLower()) ||
-                (e.Refere ?? string.Empty).ToLower().Contains(filter.ToLower())))
+                (e.Refere ?? string.Empty).ToLower().Contains(filter.ToLower())));
+
+            var allActiveProducts = query
                 .OrderBy(e => e.CodProd)
                 .Skip(skip)
                 .Take(40)
                 .ToList();
 
-            // This is the size of the current page, at most 40, not the total number of matching
-            // products.
-            var allActiveProductsCount = allActiveProducts.Count();
+            // The count is taken before paging: it is the number of all matching products.
+            var allActiveProductsCount = query.Count();
 
             return (allActiveProducts, allActiveProductsCount);
         }

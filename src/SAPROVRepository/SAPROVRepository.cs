@@ -98,7 +98,7 @@ namespace Repository.SAPROVRepository
         /// <param name="onlyWithBalance">Filter by balance greater than zero</param>
         /// <param name="skip">Number of records to skip for pagination</param>
         /// <param name="take">Number of records to take for pagination</param>
-        /// <returns>A tuple with the collection of providers, the number of providers returned, success indicator and error message</returns>
+        /// <returns>A tuple with the collection of providers, the number of all matching providers, success indicator and error message</returns>
         public async Task<(ICollection<SAPROVEntity> Data, int TotalCount, bool success, string errorMessage)> GetAllWithFilterAsync(
             string filter,
             bool onlyWithBalance,
@@ -113,21 +113,23 @@ namespace Repository.SAPROVRepository
                     // An empty or null filter matches every row; otherwise the text is searched
                     // case-insensitively in CodProv, Descrip and ID3, with null columns treated as
                     // empty.
-                    List<SAPROVEntity> provSQL = await dbContext.SAPROV
+                    var query = dbContext.SAPROV
                         .Where(e => (string.IsNullOrEmpty(filter)
                             || (e.CodProv ?? string.Empty).ToLower().Contains(filter.ToLower())
                             || (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower())
                             || (e.ID3 ?? string.Empty).ToLower().Contains(filter.ToLower()))
-                            && (!onlyWithBalance || e.Saldo > 0))
+                            && (!onlyWithBalance || e.Saldo > 0));
+
+                    // The count is taken before paging: it is the number of all matching providers.
+                    int totalCount = await query.CountAsync();
+                    List<SAPROVEntity> provSQL = await query
                         .OrderBy(e => e.CodProv)
                         .AsQueryable()
                         .Skip(skip)
                         .Take(take)
                         .ToListAsync();
 
-                    // TotalCount is the size of the returned page, not of all matches: with 45
-                    // matches, skip 40 and take 10 it is 5.
-                    return (Data: provSQL, TotalCount: provSQL.Count(), success: true, errorMessage: "");
+                    return (Data: provSQL, TotalCount: totalCount, success: true, errorMessage: "");
                 }
                 catch (Exception ex)
                 {

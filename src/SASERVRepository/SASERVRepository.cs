@@ -62,9 +62,11 @@ namespace Repository.SASERVRepository
             {
                 // Ordering by CodServ keeps paging stable; null text fields compare as empty, and
                 // an empty filter matches all active sale services.
-                ObservableCollection<SASERVEntity> sasservCol = new ObservableCollection<SASERVEntity>(await dbContext.SASERV.Where(e => e.Activo == 1 && e.EsVenta == 1 && (string.IsNullOrEmpty(filter) || (e.CodServ ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip2 ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip3 ?? string.Empty).ToLower().Contains(filter.ToLower()))).OrderBy(e => e.CodServ).Skip(skip).Take(30).ToListAsync());
+                var query = dbContext.SASERV.Where(e => e.Activo == 1 && e.EsVenta == 1 && (string.IsNullOrEmpty(filter) || (e.CodServ ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip2 ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip3 ?? string.Empty).ToLower().Contains(filter.ToLower())));
+                ObservableCollection<SASERVEntity> sasservCol = new ObservableCollection<SASERVEntity>(await query.OrderBy(e => e.CodServ).Skip(skip).Take(30).ToListAsync());
 
-                int count = sasservCol.Count();
+                // The count is taken before paging: it is the number of all matching services.
+                int count = await query.CountAsync();
                 if (count > 0)
                 {
                     foreach (var entity in sasservCol)
@@ -79,7 +81,6 @@ namespace Repository.SASERVRepository
                     }
                 }
 
-                // count is the page size, at most 30, not the total number of matches.
                 return (sasservCol, count);
             }
             catch (Exception ex)

@@ -42,18 +42,20 @@ namespace Repository.SAVENDRepository
             {
                 // Ordering by CodVend keeps Skip stable between pages; null codes and descriptions
                 // compare as empty strings.
-                List<SAVENDEntity> savendCollection = await dbContext
+                var query = dbContext
                     .SAVEND
-                    .Where(e => string.IsNullOrEmpty(filter) || (e.CodVend ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower()))
+                    .Where(e => string.IsNullOrEmpty(filter) || (e.CodVend ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower()));
+
+                // The count is taken before paging: it is the number of all matching sellers.
+                int count = await query.CountAsync();
+                List<SAVENDEntity> savendCollection = await query
                     .OrderBy(e => e.CodVend)
                     .AsQueryable()
                     .Skip(skip)
                     .Take(40)
                     .ToListAsync();
 
-                // count is the size of this page, at most 40, not the total number of matching
-                // sellers.
-                return (savendCollection, savendCollection.Count(), true, "");
+                return (savendCollection, count, true, "");
             }
             catch (Exception ex)
             {

@@ -1,3 +1,4 @@
+using Entities.APPDtos.CXC;
 using Entities.APPDtos.CXC.DocumentDetailed;
 using Entities.SAINTEntities;
 using Microsoft.EntityFrameworkCore;
@@ -201,11 +202,11 @@ namespace Repository.Tests
             var p = db.Query(ctx => ctx.SACOMP.Single());
             Assert.Equal(("00-9", "J-9", "Nuevo nombre", "nota", "OP2"), (p.NroCtrol, p.ID3, p.Descrip, p.Notas1, p.CodOper));
             Assert.Equal((new DateTime(2026, 3, 2), new DateTime(2026, 3, 1), new DateTime(2026, 4, 1)), (p.FechaE, p.FechaI, p.FechaV));
-            Assert.Equal((40m, 1000m, 30m, 20m, 50m, 100m, 900m, 144m, 1144m), (p.Factor, p.Monto, p.Descto1, p.Descto2, p.Fletes, p.TExento, p.TGravable, p.MtoTax, p.MtoTotal));
+            Assert.Equal((40m, 1000m, 30m, 20m, 50m, 100m, 900m, 144m, 1144m, 28.6m), (p.Factor, p.Monto, p.Descto1, p.Descto2, p.Fletes, p.TExento, p.TGravable, p.MtoTax, p.MtoTotal, p.MontoMEx));
             var d = db.Query(ctx => ctx.SAACXP.Find(1)!);
             Assert.Equal(("00-9", "FACTURA EDITADA", "J-9", "Nuevo nombre", "nota", "OP2"), (d.NroCtrol, d.Document, d.ID3, d.Descrip, d.Notas1, d.CodOper));
             Assert.Equal((new DateTime(2026, 3, 2), new DateTime(2026, 3, 1), new DateTime(2026, 4, 1)), (d.FechaE, d.FechaI, d.FechaV));
-            Assert.Equal((40m, 1000m, 100m, 900m, 144m, 1144m, 500m), (d.Factor, d.MontoNeto, d.TExento, d.BaseImpo, d.MtoTax, d.Monto, d.Saldo));
+            Assert.Equal((40m, 1000m, 100m, 900m, 144m, 1144m, 28.6m, 500m), (d.Factor, d.MontoNeto, d.TExento, d.BaseImpo, d.MtoTax, d.Monto, d.MontoMEx, d.Saldo));
         }
 
         [Fact]
@@ -237,12 +238,56 @@ namespace Repository.Tests
             Assert.Equal("Ana", db.Query(ctx => ctx.SACLIE.Find("C1")!.Represent));
             var f = db.Query(ctx => ctx.SAFACT.Single());
             Assert.Equal(("J-9", "Nuevo nombre", "nota", "OP2"), (f.ID3, f.Descrip, f.Notas1, f.CodOper));
-            Assert.Equal(new DateTime(2026, 4, 1), f.FechaV);
-            Assert.Equal((40m, 1000m, 30m, 20m, 50m, 100m, 900m, 144m, 1144m), (f.Factor, f.Monto, f.Descto1, f.Descto2, f.Fletes, f.TExento, f.TGravable, f.MtoTax, f.MtoTotal));
+            Assert.Equal((new DateTime(2026, 3, 2), new DateTime(2026, 3, 1), new DateTime(2026, 4, 1)), (f.FechaE, f.FechaI, f.FechaV));
+            Assert.Equal((40m, 1000m, 30m, 20m, 50m, 100m, 900m, 144m, 1144m, 28.6m), (f.Factor, f.Monto, f.Descto1, f.Descto2, f.Fletes, f.TExento, f.TGravable, f.MtoTax, f.MtoTotal, f.MontoMEx));
             var d = db.Query(ctx => ctx.SAACXC.Find(1)!);
             Assert.Equal(("FACTURA EDITADA", "nota", "OP2"), (d.Document, d.Notas1, d.CodOper));
-            Assert.Equal(new DateTime(2026, 4, 1), d.FechaV);
-            Assert.Equal((40m, 1000m, 100m, 900m, 144m, 1144m, 500m), (d.Factor, d.MontoNeto, d.TExento, d.BaseImpo, d.MtoTax, d.Monto, d.Saldo));
+            Assert.Equal((new DateTime(2026, 3, 2), new DateTime(2026, 3, 1), new DateTime(2026, 4, 1)), (d.FechaE, d.FechaI, d.FechaV));
+            Assert.Equal((40m, 1000m, 100m, 900m, 144m, 1144m, 28.6m, 500m), (d.Factor, d.MontoNeto, d.TExento, d.BaseImpo, d.MtoTax, d.Monto, d.MontoMEx, d.Saldo));
+        }
+
+        [Fact]
+        public async Task RegisterDocumentsPay_OfAPayable_WithAnAdvance_LowersTheAdvanceTheDocumentAndTheProvidersPagosA()
+        {
+            using var db = new Db();
+            db.Seed(
+                new SAPROVEntity { CodProv = "P1", Saldo = 1000, PagosA = 400 },
+                new SAACXPEntity { NroUnico = 1, TipoCXP = "10", CodProv = "P1", Factor = 40, Saldo = 1000, SaldoMEx = 25 },
+                new SAACXPEntity { NroUnico = 2, TipoCXP = "50", CodProv = "P1", Factor = 40, Saldo = 400, SaldoMEx = 10 });
+            var payData = new CxCPayDto
+            {
+                CodBene = "P1", ExchangeRate = 40, AmountToPay = 400, TotalAmountToPay = 400,
+                PaymentDetailed = [new() { NroUnico = 1, TipoDoc = "10", DocumentAmount = 1000, AmountToPay = 400 }],
+                PaymentInstruments = [new() { TipoIns = 6, Amount = 400, ReferentialAmount = 10, ExchangeRate = 40, OriginalExchangeRate = 40 }],
+            };
+
+            Assert.True((await db.Get<ISAACXPRepository>().RegisterDocumentsPay(payData, null!)).Item4);
+
+            Assert.Equal([(600m, 15m), (0m, 0m)], db.Query(ctx => ctx.SAACXP.Where(e => e.NroUnico <= 2).OrderBy(e => e.NroUnico).AsEnumerable().Select(e => (e.Saldo, e.SaldoMEx)).ToList()));
+            var provider = db.Query(ctx => ctx.SAPROV.Find("P1")!);
+            Assert.Equal((600m, 0m), (provider.Saldo, provider.PagosA));
+        }
+
+        [Fact]
+        public async Task RegisterDebitNote_OfAPayable_WithAPositiveDifference_SettlesTheDifferenceNoteToZero()
+        {
+            using var db = new Db();
+            db.Seed(
+                new SAPROVEntity { CodProv = "P1", Saldo = 1000 },
+                new SAACXPEntity { NroUnico = 1, TipoCXP = "10", CodProv = "P1", Factor = 40, Saldo = 1000, SaldoMEx = 25 });
+            var payData = new CxCPayDto
+            {
+                CodBene = "P1", ExchangeRate = 40, AmountToPay = 440, ApplyExchangeDifference = true, ExchangeDifference = 40,
+                PaymentDetailed = [new() { NroUnico = 1, TipoDoc = "10", DocumentAmount = 1000, AmountToPay = 400 }],
+            };
+
+            var (_, noteNroUnico, success, _) = await db.Get<ISAACXPRepository>().RegisterDebitNote(payData);
+
+            Assert.True(success);
+            var note = db.Query(ctx => ctx.SAACXP.Find(noteNroUnico)!);
+            Assert.Equal(("30", 0m, 0m), (note.TipoCXP, note.Saldo, note.SaldoMEx));
+            Assert.Equal((600m, 15m), db.Query(ctx => ctx.SAACXP.Where(e => e.NroUnico == 1).AsEnumerable().Select(e => (e.Saldo, e.SaldoMEx)).Single()));
+            Assert.Equal(600m, db.Query(ctx => ctx.SAPROV.Find("P1")!.Saldo));
         }
 
         [Fact]

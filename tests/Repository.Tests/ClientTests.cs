@@ -124,7 +124,7 @@ namespace Repository.Tests
         }
 
         [Fact]
-        public async Task Suppliers_AddFindListAndDelete_ListCountIsThePageSize_DeletingAMissingCodeFails()
+        public async Task Suppliers_AddFindListAndDelete_ListCountIsAllMatches_DeletingAMissingCodeFails()
         {
             using var db = new Db();
             var suppliers = db.Get<ISAPROVRepository>();
@@ -134,7 +134,7 @@ namespace Repository.Tests
             Assert.Equal("Dos", (await suppliers.GetByCodProvAsync("P2")).provider.Descrip);
 
             var (data, totalCount, _, _) = await suppliers.GetAllWithFilterAsync("dos", false, 0, 1);
-            Assert.Equal(1, totalCount);
+            Assert.Equal(2, totalCount);
             Assert.Equal(["P1"], data.Select(e => e.CodProv));
             Assert.Equal(["P2"], (await suppliers.GetAllWithFilterAsync("", true, 0, 10)).Data.Select(e => e.CodProv));
 

@@ -26,7 +26,7 @@ namespace Repository.Tests
         // Products
 
         [Fact]
-        public async Task GetAllActiveProducts_PageOfFortyActiveProductsOrderedByCode()
+        public async Task GetAllActiveProducts_PageOfFortyActiveProductsOrderedByCode_CountOfAllMatches()
         {
             using var db = new Db();
             db.Seed(Enumerable.Range(0, 42).Reverse().Select(i => (object)Product($"P{i:00}")).ToArray());
@@ -35,7 +35,7 @@ namespace Repository.Tests
             var (products, count) = await db.Get<ISAPRODRepository>().GetAllActiveProducts(1, "");
 
             Assert.Equal(Enumerable.Range(1, 40).Select(i => $"P{i:00}"), products!.Select(p => p.CodProd));
-            Assert.Equal(40, count);
+            Assert.Equal(42, count);
         }
 
         [Fact]
@@ -108,7 +108,7 @@ namespace Repository.Tests
         // Services
 
         [Fact]
-        public async Task GetAllActiveServices_PageOfThirtyActiveSaleServicesOrderedByCode()
+        public async Task GetAllActiveServices_PageOfThirtyActiveSaleServicesOrderedByCode_CountOfAllMatches()
         {
             using var db = new Db();
             db.Seed(Enumerable.Range(0, 32).Reverse().Select(i => (object)Service($"S{i:00}")).ToArray());
@@ -117,7 +117,7 @@ namespace Repository.Tests
             var (services, count) = await db.Get<ISASERVRepository>().GetAllActiveServices(1, "");
 
             Assert.Equal(Enumerable.Range(1, 30).Select(i => $"S{i:00}"), services.Select(s => s.CodServ));
-            Assert.Equal(30, count);
+            Assert.Equal(32, count);
         }
 
         [Fact]
@@ -240,15 +240,17 @@ namespace Repository.Tests
         }
 
         [Fact]
-        public async Task TransferBranchsExistence_ToALocationWithTheBatch_MovesTheQuantity()
+        public async Task TransferBranchsExistence_ToALocationWithTheBatch_MovesTheQuantity_AndAFailedTransferWritesNothing()
         {
             using var db = new Db();
-            db.Seed(Batch("01", "L1", 5m), Batch("02", "L1", 1m));
+            db.Seed(Batch("01", "L1", 5m), Batch("02", "L1", 1m), Batch("02", "L2", 5m));
+            var batches = db.Get<ISALOTERepository>();
 
-            await db.Get<ISALOTERepository>().TransferBranchsExistence("P1", 2m, "01", "02", "L1");
+            await batches.TransferBranchsExistence("P1", 2m, "01", "02", "L1");
+            await Assert.ThrowsAnyAsync<Exception>(() => batches.TransferBranchsExistence("P1", 3m, "01", "02", "L2"));
 
-            Assert.Equal([("01", 3m), ("02", 3m)],
-                db.Query(c => c.SALOTE.OrderBy(b => b.CodUbic).AsEnumerable().Select(b => (b.CodUbic, b.Cantidad)).ToList()));
+            Assert.Equal([("01", "L1", 3m), ("02", "L1", 3m), ("02", "L2", 5m)],
+                db.Query(c => c.SALOTE.OrderBy(b => b.CodUbic).ThenBy(b => b.NroLote).AsEnumerable().Select(b => (b.CodUbic, b.NroLote, b.Cantidad)).ToList()));
         }
 
         [Fact]
@@ -347,7 +349,7 @@ namespace Repository.Tests
         // Warehouses
 
         [Fact]
-        public async Task GetAllActiveWarehouses_PageOfThirtyActiveWarehousesOrderedByCode()
+        public async Task GetAllActiveWarehouses_PageOfThirtyActiveWarehousesOrderedByCode_CountOfAllMatches()
         {
             using var db = new Db();
             db.Seed(Enumerable.Range(0, 32).Reverse().Select(i => (object)new SADEPOEntity { CodUbic = $"D{i:00}", Activo = 1 }).ToArray());
@@ -356,7 +358,7 @@ namespace Repository.Tests
             var (warehouses, count) = await db.Get<ISADEPORepository>().GetAllActiveWarehouses(1, "");
 
             Assert.Equal(Enumerable.Range(1, 30).Select(i => $"D{i:00}"), warehouses.Select(w => w.CodUbic));
-            Assert.Equal(30, count);
+            Assert.Equal(32, count);
         }
 
         [Fact]

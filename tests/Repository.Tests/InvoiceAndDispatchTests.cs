@@ -64,12 +64,12 @@ namespace Repository.Tests
         }
 
         [Fact]
-        public void GetDocumentsByDocumentTypeAndInvoiceNumber_ReturnsTheTransferWithItsLines_NullOtherwise()
+        public void GetDocumentsByDocumentTypeAndInvoiceNumber_ReturnsTheDocumentOfTheGivenTypeWithItsLines_NullOtherwise()
         {
             using var db = new Db();
-            var otherType = Invoice("A", "T-1");
+            var otherType = Invoice("B", "T-1");
             otherType.InvoiceItems.Add(new SAITEMFACEntity { NroLinea = 3 });
-            db.Seed(Invoice("E", "T-1"), otherType, Invoice("A", "F-9"));
+            db.Seed(Invoice("E", "T-1"), otherType);
             var invoices = db.Get<ISAFACTRepository>();
 
             var found = invoices.GetDocumentsByDocumentTypeAndInvoiceNumber("E", "T-1");
@@ -77,8 +77,9 @@ namespace Repository.Tests
             Assert.Equal(["P1", "P2"], found.InvoiceItems.Select(i => i.CodItem).OrderBy(c => c));
             Assert.Equal("SN1", found.Serials.Single().NroSerial);
 
-            // Only transfers (TipoFac "E") are looked up.
-            Assert.Null(invoices.GetDocumentsByDocumentTypeAndInvoiceNumber("A", "F-9"));
+            var other = invoices.GetDocumentsByDocumentTypeAndInvoiceNumber("B", "T-1");
+            Assert.Equal(("B", 3), (other.TipoFac, other.InvoiceItems.Count));
+            Assert.Null(invoices.GetDocumentsByDocumentTypeAndInvoiceNumber("A", "T-1"));
             Assert.Null(invoices.GetDocumentsByDocumentTypeAndInvoiceNumber("E", "T-2"));
         }
 
@@ -268,16 +269,17 @@ namespace Repository.Tests
         }
 
         [Fact]
-        public async Task ReverseDispatchDocument_UndoesOneLocation_AndLogsNegatives()
+        public async Task ReverseDispatchDocument_UndoesOneLocation_LogsNegatives_AndLeavesTheDocumentPending()
         {
             using var db = new Db();
-            var seeded = Dispatch("A-1", DispatchStatus.PENDIENTE, DateTime.Today, Item("01", 2, 1, ("S1", 1), ("S2", 0)), Item("01", 5, 3), Item("02", 2, 2));
+            var seeded = Dispatch("A-1", DispatchStatus.COMPLETO, DateTime.Today, Item("01", 2, 1, ("S1", 1), ("S2", 0)), Item("01", 5, 3), Item("02", 2, 2));
             db.Seed(seeded);
 
             Assert.Equal((true, ""), await db.Get<IDispatchRepository>().ReverseDispatchDocument(seeded.ID, "01", "USR", "EST"));
 
             var saved = Reload(db, seeded.ID);
             Assert.Equal([0m, 0m, 2m], saved.Items.OrderBy(i => i.ID).Select(i => i.Dispatched));
+            Assert.Equal((short)DispatchStatus.PENDIENTE, saved.State);
             Assert.All(saved.Items.SelectMany(i => i.Serials), s => Assert.Equal(0, s.Dispatched));
             var history = History(db);
             Assert.Equal([("S1", -1m), (null, -3m)], history.Select(h => (h.Serial, h.Dispatched)));

@@ -170,7 +170,7 @@ namespace Repository.Tests
         }
 
         [Fact]
-        public async Task GetAllSellersWithFilterAsync_MatchesIgnoringCase_OrderedByCode_FortyAPage_CountOfThePage()
+        public async Task GetAllSellersWithFilterAsync_MatchesIgnoringCase_OrderedByCode_FortyAPage_CountOfAllMatches()
         {
             using var db = new Db();
             db.Seed(Enumerable.Range(0, 45).Select(i => new SAVENDEntity { CodVend = $"V{44 - i:00}", Descrip = "Vendedor" }).ToArray());
@@ -178,11 +178,11 @@ namespace Repository.Tests
             var sellers = db.Get<ISAVENDRepository>();
 
             var first = await sellers.GetAllSellersWithFilterAsync("vendedor", 0);
-            Assert.Equal(40, first.count);
+            Assert.Equal(45, first.count);
             Assert.Equal(Enumerable.Range(0, 40).Select(i => $"V{i:00}"), first.savendCollection.Select(e => e.CodVend));
 
             var last = await sellers.GetAllSellersWithFilterAsync("VENDEDOR", 40);
-            Assert.Equal(5, last.count);
+            Assert.Equal((45, 5), (last.count, last.savendCollection.Count));
             Assert.Equal("V40", last.savendCollection.First().CodVend);
 
             Assert.Equal(["PE1", "X1"], (await sellers.GetAllSellersWithFilterAsync("pe", 0)).savendCollection.Select(e => e.CodVend));
