@@ -37,7 +37,9 @@ namespace Repository.BankRepository
                 var bank = await dbContext.SBBANC.FirstOrDefaultAsync(e => e.CodBanc == codBank);
                 // Assumes SBCONF holds exactly one row with the counters. With no row, conf is
                 // null and the next line throws inside the try.
-                var conf = await dbContext.SBCONF.FirstOrDefaultAsync();
+                // The row is read under an update lock held until commit, so a concurrent operation
+                // waits here instead of reading the same counters.
+                var conf = await dbContext.SBCONF.FromSqlRaw("SELECT * FROM SBCONF WITH (UPDLOCK)").FirstOrDefaultAsync();
                 // NOpe1 numbers every movement and is shared by the header, detail and SBDIFE rows
                 // of this operation. NOpe4 is the voucher counter for this kind of movement;
                 // bank-to-account uses NOpe5.
@@ -176,7 +178,7 @@ namespace Repository.BankRepository
             {
                 var account = await dbContext.SBCTAS.FirstOrDefaultAsync(e => e.CodCta == codAccount);
                 var bank = await dbContext.SBBANC.FirstOrDefaultAsync(e => e.CodBanc == codBank);
-                var conf = await dbContext.SBCONF.FirstOrDefaultAsync();
+                var conf = await dbContext.SBCONF.FromSqlRaw("SELECT * FROM SBCONF WITH (UPDLOCK)").FirstOrDefaultAsync();
                 // The operation number comes from NOpe1 as in the other methods. The voucher
                 // number comes from NOpe5, which is incremented below together with NOpe1.
                 int nOpe = conf.NOpe1;
@@ -302,7 +304,7 @@ namespace Repository.BankRepository
             {
                 // Both bank lookups must succeed. A null on either one throws when its Descripcion
                 // or SaldoAct is used, and the transaction is rolled back.
-                var conf = await dbContext.SBCONF.FirstOrDefaultAsync();
+                var conf = await dbContext.SBCONF.FromSqlRaw("SELECT * FROM SBCONF WITH (UPDLOCK)").FirstOrDefaultAsync();
                 var bankFrom = await dbContext.SBBANC.FirstOrDefaultAsync(e => e.CodBanc == codBankFrom);
                 var bankTo = await dbContext.SBBANC.FirstOrDefaultAsync(e => e.CodBanc == codBankTo);
                 int nOpe = conf.NOpe1;
@@ -497,7 +499,7 @@ namespace Repository.BankRepository
                 // 0, but the header below dereferences the first entry, so an empty list fails
                 // there and is rolled back.
                 var totalAmount = accountsFrom.Sum(e => e.Amount * e.AmountSign);
-                var conf = await dbContext.SBCONF.FirstOrDefaultAsync();
+                var conf = await dbContext.SBCONF.FromSqlRaw("SELECT * FROM SBCONF WITH (UPDLOCK)").FirstOrDefaultAsync();
                 var bankTo = await dbContext.SBBANC.FirstOrDefaultAsync(e => e.CodBanc == codBankTo);
                 int nOpe = conf.NOpe1;
                 int nOpe4 = conf.NOpe4;
@@ -650,7 +652,7 @@ namespace Repository.BankRepository
                             CodBanc = account.CodCta,
                             Fecha = operationDate,
                             CodBene = codBene,
-                            AOD = account.AmountSign == 1 ? "+" : "-",
+                            AOD = account.AmountSign == 1 ? "-" : "+",
                             Comentario1 = commentary1,
                             Comentario2 = commentary2,
                             Comentario3 = commentary3,
@@ -733,7 +735,7 @@ namespace Repository.BankRepository
                 // header, the bank detail line, SBDIFE and the final balance change all derive
                 // from this one figure.
                 var totalAmount = accountsTo.Sum(e => e.Amount * e.AmountSign);
-                var conf = await dbContext.SBCONF.FirstOrDefaultAsync();
+                var conf = await dbContext.SBCONF.FromSqlRaw("SELECT * FROM SBCONF WITH (UPDLOCK)").FirstOrDefaultAsync();
                 // Despite the variable name, this is the row for codBankFrom, the single bank this
                 // batch pays out of. Its balance is changed by totalAmount once all the per-entry
                 // work is done.
@@ -796,7 +798,8 @@ namespace Repository.BankRepository
                 });
 
                 int nLinea = 0;
-                // Line 0 is the paying bank's own line, and it carries the total with EncOpe 1.
+                // Line 0 is the paying bank's own line, and it carries the negated total with EncOpe
+                // 1, so it cancels the entry lines that follow.
                 sbdtrn.Add(new SBDTRNEntity
                 {
                     CodBanc = codBankFrom,
@@ -811,7 +814,7 @@ namespace Repository.BankRepository
                     EncOpe = 1,
                     Fecha = operationDate,
                     Descripcion = description,
-                    Monto = totalAmount,
+                    Monto = totalAmount * -1,
                     MtoCr = Math.Abs(totalAmount)
                 });
 
@@ -850,7 +853,7 @@ namespace Repository.BankRepository
                             EsCuenta = 1,
                             CodUsua = codUsua,
                             CodEsta = codEsta,
-                            CDCD = account.AmountSign == 1 ? 2 : 3,
+                            CDCD = account.AmountSign == 1 ? 3 : 2,
                             EncOpe = 0,
                             Fecha = operationDate,
                             Descripcion = account.DescripCta,
@@ -869,7 +872,7 @@ namespace Repository.BankRepository
                             EsCuenta = 0,
                             CodUsua = codUsua,
                             CodEsta = codEsta,
-                            CDCD = account.AmountSign == 1 ? 2 : 3,
+                            CDCD = account.AmountSign == 1 ? 3 : 2,
                             EncOpe = 1,
                             Fecha = operationDate,
                             Descripcion = account.DescripCta,

@@ -46,16 +46,16 @@ namespace Repository.DispatchRepository
                                 || e.NumeroD.ToLower().Contains(filter.ToLower())
                                 || (e.CodClie ?? string.Empty).ToLower().Contains(filter.ToLower())
                                 || (e.DescripClie ?? string.Empty).ToLower().Contains(filter.ToLower()))
-                                && e.FechaE.Date >= fromDate.Date && e.FechaE.Date <= toDate.Date)
+                                && e.FechaE.Date >= fromDate.Date && e.FechaE.Date <= toDate.Date);
+                    var documents = query
                         .OrderByDescending(e => e.FechaE)
                         .Skip(skip)
                         .Take(40)
                         .ToList();
-                    // This counts the rows already loaded for this page, so it is never more than
-                    // 40.
+                    // The count is taken before paging: it is the number of all matching documents.
                     var count = query.Count();
 
-                    return (query, count);
+                    return (documents, count);
                 }
             }
             catch (Exception ex)

@@ -503,7 +503,7 @@ AND CodClie = @p0
                                 Factor = payData.ExchangeRate,
                                 MontoNeto = payData.AmountToPay - (payData.IVAWithholdingAmount + payData.WithholdingAmount),
                                 RetenIVA = payData.PaymentDetailed.Sum(e => e.IVAWithholdingAmount),
-                                SaldoAct = client.Saldo - payData.AmountToPay - (payData.IVAWithholdingAmount + payData.WithholdingAmount),
+                                SaldoAct = client.Saldo - payData.AmountToPay,
                                 TExento = payData.ExemptAmount,
                                 EsUnPago = 1,
                                 EsReten = 0,
@@ -744,7 +744,7 @@ AND CodClie = @p0
                                 }
                                 else
                                 {
-                                    description = description + "N/C NRO. " + payDetailed.NumeroD;
+                                    description = description + "N/D NRO. " + payDetailed.NumeroD;
                                 }
 
 
@@ -958,9 +958,8 @@ AND CodClie = @p0
                                             // Once the reference balance rounds to zero, any local
                                             // residue left by rate rounding is cleared. Without
                                             // this, the advance would still match the Saldo > 0.01
-                                            // lookup and be picked again. Math.Round with no
-                                            // digits rounds to a whole unit here.
-                                            if (Math.Round(advancePay.SaldoMEx) == (0.00M) && Math.Round(advancePay.Saldo, 2) > (0.00M))
+                                            // lookup and be picked again.
+                                            if (Math.Round(advancePay.SaldoMEx, 2) == (0.00M) && Math.Round(advancePay.Saldo, 2) > (0.00M))
                                             {
                                                 advancePay.Saldo = 0.00M;
                                             }
@@ -1076,7 +1075,7 @@ AND CodClie = @p0
                                     // This clears the local residue once the reference balance
                                     // rounds to zero, so a settled document stops being listed as
                                     // pending by Saldo > 0.
-                                    if (Math.Round(doc.SaldoMEx) == (0.00M) && Math.Round(doc.Saldo, 2) > (0.00M))
+                                    if (Math.Round(doc.SaldoMEx, 2) == (0.00M) && Math.Round(doc.Saldo, 2) > (0.00M))
                                     {
                                         doc.Saldo = 0.00M;
                                     }
@@ -1840,7 +1839,7 @@ AND SC.CodClie = @CodClie";
                                 }
                                 else
                                 {
-                                    description = description + "N/C NRO. " + payDetailed.NumeroD;
+                                    description = description + "N/D NRO. " + payDetailed.NumeroD;
                                 }
 
 

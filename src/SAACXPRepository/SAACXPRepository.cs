@@ -94,7 +94,7 @@ SELECT
     CreditoBaseDs AS CreditosDs,
     SUM(IIF(TipoCxP IN ('10','30','60', '70'), CreditoBase, Monto * -1)) 
         OVER (ORDER BY FechaE, NroUnico) AS SaldoAct,
-    SUM(IIF(TipoCxP IN ('10','30','60', '70'), CreditoBaseDs, CreditoBaseDs * -1)) 
+    SUM(IIF(TipoCxP IN ('10','30','60', '70'), CreditoBaseDs, DebitoBaseDs * -1)) 
         OVER (ORDER BY FechaE, NroUnico) AS SaldoActDs,
     IIF(TipoCxP IN ('81','20') AND Document LIKE 'RETEN%', FactorAlt, Factor) AS Factor,
     Notas1 AS Observacion
@@ -644,7 +644,7 @@ AND SC.CodProv = @p0
                     Factor = payData.ExchangeRate,
                     MontoNeto = payData.AmountToPay - (payData.IVAWithholdingAmount + payData.WithholdingAmount),
                     RetenIVA = payData.PaymentDetailed.Sum(e => e.IVAWithholdingAmount),
-                    SaldoAct = provider.Saldo - payData.AmountToPay - (payData.IVAWithholdingAmount + payData.WithholdingAmount),
+                    SaldoAct = provider.Saldo - payData.AmountToPay,
                     TExento = payData.ExemptAmount,
                     EsUnPago = 1,
                     EsReten = 0,
@@ -1079,10 +1079,9 @@ AND TipoCxP = '20'
                             // PagosA and the advance's Saldo are cut by the same local amount.
                             provider.PagosA -= itemToPayAmount * itemToPayFactor.Factor;
                             itemToPayFactor.Saldo -= itemToPayAmount * itemToPayFactor.Factor;
-                            // Math.Round with no digits rounds the foreign balance to whole units,
-                            // so anything under 0.5 counts as settled here. The local leftover is
-                            // then cleared.
-                            if (Math.Round(itemToPayFactor.SaldoMEx) == 0.00m && Math.Round(itemToPayFactor.Saldo, 2) > 0.00m)
+                            // Once the foreign balance rounds to zero at two decimals, the local
+                            // leftover is cleared.
+                            if (Math.Round(itemToPayFactor.SaldoMEx, 2) == 0.00m && Math.Round(itemToPayFactor.Saldo, 2) > 0.00m)
                                 itemToPayFactor.Saldo = 0.00m;
                             _dbContext.SAACXP.Update(itemToPayFactor);
                             // Saved on every pass so the next query sees the reduced balance and
@@ -1120,8 +1119,8 @@ AND TipoCxP = '20'
 
                     // Bank movements follow the same rules as in RegisterAdvancePay. Here the
                     // amount is divided by the current rate for foreign instruments and by the
-                    // original rate otherwise. The note fields move down one slot when the first
-                    // holds the rate text.
+                    // original rate otherwise, or by 1 when that is 0. The note fields move down
+                    // one slot when the first holds the rate text.
                     if (codCta != null && !string.IsNullOrEmpty(paymentInstrument.Clase))
                     {
                         var (bankEntity, success, message) = await _sbbancRepository.GetByCodBanc(paymentInstrument.Clase);
@@ -1130,7 +1129,7 @@ AND TipoCxP = '20'
                             if (bankEntity == null)
                                 throw new Exception($"No se encontró el banco con código {paymentInstrument.Clase}. {message}");
 
-                            var exchangeRate = paymentInstrument.OriginalExchangeRate > 1 ? paymentInstrument.ExchangeRate : paymentInstrument.OriginalExchangeRate;
+                            var exchangeRate = paymentInstrument.OriginalExchangeRate > 1 ? paymentInstrument.ExchangeRate : paymentInstrument.OriginalExchangeRate == 0 ? 1 : paymentInstrument.OriginalExchangeRate;
                             var (operationNroUnico, success2, message2) = await _bankRepository.TransferFromBankToAccount(
                                 codCta,
                                 bankEntity.CodBanc,
@@ -1168,9 +1167,9 @@ AND TipoCxP = '20'
                         document.Saldo -= pay.Monto;
                         document.SaldoMEx -= (pay.Monto / document.Factor);
 
-                        // As with advances, the foreign balance is rounded to whole units. Below
-                        // 0.5 the local leftover is cleared.
-                        if (Math.Round(document.SaldoMEx) == 0.00m && Math.Round(document.Saldo, 2) > 0.00m)
+                        // As with advances, once the foreign balance rounds to zero at two
+                        // decimals the local leftover is cleared.
+                        if (Math.Round(document.SaldoMEx, 2) == 0.00m && Math.Round(document.Saldo, 2) > 0.00m)
                             document.Saldo = 0.00m;
 
                         _dbContext.SAACXP.Update(document);

@@ -29,11 +29,13 @@ public class SAPRODRepository(ILifetimeScope scope) : ISAPRODRepository
                 .ToList();
 
             // When no product code matches, the input is tried as an alternate code in SACODBAR
-            // and the product search is repeated with the code it maps to.
+            // and the product search is repeated with the code it maps to. An unknown alternate
+            // code leaves the list empty.
             if (result.Count == 0)
             {
                 var codBar = dbContext.SACODBAR.FirstOrDefault(e => e.CodAlte == codProd);
-                result = dbContext.SAPROD.Where(e => e.EsEnser == 0 && e.Activo == 1 && e.CodProd.Contains(codBar.CodProd)).Take(2).ToList();
+                if (codBar is not null)
+                    result = dbContext.SAPROD.Where(e => e.EsEnser == 0 && e.Activo == 1 && e.CodProd.Contains(codBar.CodProd)).Take(2).ToList();
             }
 
             return result;
@@ -108,7 +110,8 @@ public class SAPRODRepository(ILifetimeScope scope) : ISAPRODRepository
         var result = await dbContext.SAPROD
                 .FirstOrDefaultAsync(e => e.CodProd == codProd);
 
-        return (result!.Precio1, result!.Precio2, result!.Precio3);
+        // An unknown product has no prices: all three come back as 0.
+        return (result?.Precio1 ?? 0, result?.Precio2 ?? 0, result?.Precio3 ?? 0);
     }
 
     public async Task SumCommittedAmmount(string codProd, decimal ammount)

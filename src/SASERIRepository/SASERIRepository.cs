@@ -92,21 +92,22 @@ namespace Repository.SASERIRepository
             {
                 using (ApplicationDbContext dbContext = scope.Resolve<ApplicationDbContext>())
                 {
+                    using var transaction = await dbContext.Database.BeginTransactionAsync();
                     try
                     {
                         // The row is found in warehouseFrom; a missing row yields null, Remove
                         // throws and no new row is added.
                         var oldSerial = await dbContext.SASERI.FirstOrDefaultAsync(e => e.CodProd == codprod && e.NroSerial == nroserial && e.CodUbic == warehouseFrom);
                         dbContext.SASERI.Remove(oldSerial);
-                        // Removal is saved on its own before the insert, so a failure in the
-                        // second save leaves the serial deleted from warehouseFrom with no row in
-                        // warehouseTo.
+                        // Removal is saved on its own before the insert. Both saves commit
+                        // together, so a failure in the second leaves the serial in warehouseFrom.
                         await dbContext.SaveChangesAsync();
                         // A new row is added instead of editing CodUbic, since the warehouse is
                         // one of the fields used to look a serial up.
                         var newSerial = new SASERIEntity { CodProd = codprod, CodSucu = "00000", CodUbic = warehouseTo, NroSerial = nroserial };
                         dbContext.SASERI.Add(newSerial);
                         await dbContext.SaveChangesAsync();
+                        await transaction.CommitAsync();
                         return;
                     }
                     catch (Exception e)

@@ -58,8 +58,8 @@ namespace Repository.SATARJRepository
             try
             {
                 // A null type skips the instrument type test; TipoIns is cast to int to compare
-                // with it. Eleven rows per page with no ordering.
-                List<SATARJEntity> satarjCollection = await dbContext.SATARJ.Where(e => (string.IsNullOrEmpty(filter) || ((e.Descrip.ToLower().Contains(filter.ToLower())) || (e.CodTarj.ToLower().Contains(filter.ToLower())))) && (!type.HasValue || (int)e.TipoIns == type)).Skip(skip).Take(11).ToListAsync();
+                // with it. Eleven rows per page, ordered by code so the pages are stable.
+                List<SATARJEntity> satarjCollection = await dbContext.SATARJ.Where(e => (string.IsNullOrEmpty(filter) || ((e.Descrip.ToLower().Contains(filter.ToLower())) || (e.CodTarj.ToLower().Contains(filter.ToLower())))) && (!type.HasValue || (int)e.TipoIns == type)).OrderBy(e => e.CodTarj).Skip(skip).Take(11).ToListAsync();
 
                 return (satarjCollection, true, string.Empty);
             }

@@ -247,7 +247,7 @@ namespace Repository.Tests
         }
 
         [Fact]
-        public async Task RegisterDocumentsPay_OfAPayable_WithAnAdvance_LowersTheAdvanceTheDocumentAndTheProvidersPagosA()
+        public async Task RegisterDocumentsPay_OfAPayable_WithAnAdvanceAndAnIVAWithholding_LowersTheAdvanceTheDocumentAndPagosA_KeepingWhatIsUnderHalfAUnit()
         {
             using var db = new Db();
             db.Seed(
@@ -256,16 +256,18 @@ namespace Repository.Tests
                 new SAACXPEntity { NroUnico = 2, TipoCXP = "50", CodProv = "P1", Factor = 40, Saldo = 400, SaldoMEx = 10 });
             var payData = new CxCPayDto
             {
-                CodBene = "P1", ExchangeRate = 40, AmountToPay = 400, TotalAmountToPay = 400,
-                PaymentDetailed = [new() { NroUnico = 1, TipoDoc = "10", DocumentAmount = 1000, AmountToPay = 400 }],
-                PaymentInstruments = [new() { TipoIns = 6, Amount = 400, ReferentialAmount = 10, ExchangeRate = 40, OriginalExchangeRate = 40 }],
+                CodBene = "P1", ExchangeRate = 40, AmountToPay = 984, TotalAmountToPay = 984, IVAWithholdingAmount = 120, IVAWithholdingNumber = "20260100000001",
+                PaymentDetailed = [new() { NroUnico = 1, TipoDoc = "10", DocumentAmount = 1000, AmountToPay = 984, IVAWithholdingAmount = 120 }],
+                PaymentInstruments = [new() { TipoIns = 6, Amount = 384, ReferentialAmount = 9.6m, ExchangeRate = 40, OriginalExchangeRate = 40 }, new() { TipoIns = 0, Amount = 480 }],
             };
 
-            Assert.True((await db.Get<ISAACXPRepository>().RegisterDocumentsPay(payData, null!)).Item4);
+            var (paymentNroUnico, _, _, success, _) = await db.Get<ISAACXPRepository>().RegisterDocumentsPay(payData, null!);
 
-            Assert.Equal([(600m, 15m), (0m, 0m)], db.Query(ctx => ctx.SAACXP.Where(e => e.NroUnico <= 2).OrderBy(e => e.NroUnico).AsEnumerable().Select(e => (e.Saldo, e.SaldoMEx)).ToList()));
+            Assert.True(success);
+            Assert.Equal([(16m, 0.4m), (16m, 0.4m)], db.Query(ctx => ctx.SAACXP.Where(e => e.NroUnico <= 2).OrderBy(e => e.NroUnico).AsEnumerable().Select(e => (e.Saldo, e.SaldoMEx)).ToList()));
+            Assert.Equal(16m, db.Query(ctx => ctx.SAACXP.Find(paymentNroUnico)!.SaldoAct));
             var provider = db.Query(ctx => ctx.SAPROV.Find("P1")!);
-            Assert.Equal((600m, 0m), (provider.Saldo, provider.PagosA));
+            Assert.Equal((16m, 16m), (provider.Saldo, provider.PagosA));
         }
 
         [Fact]
@@ -288,6 +290,29 @@ namespace Repository.Tests
             Assert.Equal(("30", 0m, 0m), (note.TipoCXP, note.Saldo, note.SaldoMEx));
             Assert.Equal((600m, 15m), db.Query(ctx => ctx.SAACXP.Where(e => e.NroUnico == 1).AsEnumerable().Select(e => (e.Saldo, e.SaldoMEx)).Single()));
             Assert.Equal(600m, db.Query(ctx => ctx.SAPROV.Find("P1")!.Saldo));
+        }
+
+        [Fact]
+        public async Task RegisterDocumentsPay_OfAReceivable_WithAnAdvanceAndAnIVAWithholding_LowersTheAdvanceTheDocumentAndPagosA_KeepingWhatIsUnderHalfAUnit()
+        {
+            using var db = new Db();
+            db.Seed(
+                new SACLIEEntity { CodClie = "C1", Saldo = 1000, PagosA = 400 },
+                new SAACXCEntity { NroUnico = 1, TipoCXC = "10", CodClie = "C1", Factor = 40, Saldo = 1000, SaldoMEx = 25 },
+                new SAACXCEntity { NroUnico = 2, TipoCXC = "50", CodClie = "C1", Factor = 40, Saldo = 400, SaldoMEx = 10 });
+            var payData = new CxCPayDto
+            {
+                CodBene = "C1", ExchangeRate = 40, AmountToPay = 984, TotalAmountToPay = 984, IVAWithholdingAmount = 120, IVAWithholdingNumber = "20260100000001",
+                PaymentDetailed = [new() { NroUnico = 1, TipoDoc = "10", DocumentAmount = 1000, AmountToPay = 984, IVAWithholdingAmount = 120 }],
+                PaymentInstruments = [new() { TipoIns = 6, Amount = 384, ReferentialAmount = 9.6m, ExchangeRate = 40, OriginalExchangeRate = 40 }, new() { TipoIns = 0, Amount = 480 }],
+            };
+
+            var (paymentNroUnico, _, _, success, _) = await db.Get<ISAACXCRepository>().RegisterDocumentsPay(payData, null!);
+
+            Assert.True(success);
+            Assert.Equal([(16m, 0.4m), (16m, 0.4m)], db.Query(ctx => ctx.SAACXC.Where(e => e.NroUnico <= 2).OrderBy(e => e.NroUnico).AsEnumerable().Select(e => (e.Saldo, e.SaldoMEx)).ToList()));
+            Assert.Equal(16m, db.Query(ctx => ctx.SAACXC.Find(paymentNroUnico)!.SaldoAct));
+            Assert.Equal((16m, 16m), db.Query(ctx => ctx.SACLIE.Where(e => e.CodClie == "C1").AsEnumerable().Select(e => (e.Saldo, e.PagosA)).Single()));
         }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace Repository.Tests
             var products = db.Get<ISAPRODRepository>();
 
             Assert.Equal("A101", Assert.Single(products.FindByCodProd("7590001")).CodProd);
-            Assert.Empty(products.FindByCodProd("0000000") ?? []);
+            Assert.Empty(products.FindByCodProd("0000000"));
         }
 
         [Fact]
@@ -90,6 +90,7 @@ namespace Repository.Tests
             db.Seed(new SAPRODEntity { CodProd = "A", Precio1 = 10.5m, Precio2 = 9m, Precio3 = 8.25m });
 
             Assert.Equal((10.5m, 9m, 8.25m), await db.Get<ISAPRODRepository>().GetPricesOfProductByCodProd("A"));
+            Assert.Equal((0m, 0m, 0m), await db.Get<ISAPRODRepository>().GetPricesOfProductByCodProd("Z"));
         }
 
         [Fact]
@@ -342,8 +343,12 @@ namespace Repository.Tests
 
             await Assert.ThrowsAnyAsync<Exception>(() => serials.RemoveSerial("A", "S9", "01"));
             await Assert.ThrowsAnyAsync<Exception>(() => serials.TransferSerials("A", "S1", "02", "03"));
-
             Assert.Equal("01", db.Query(c => c.SASERI.Single()).CodUbic);
+
+            // A failed second save leaves the serial where it was.
+            db.Seed(new SASERIEntity { CodProd = "A", NroSerial = "S1", CodUbic = "02" });
+            await Assert.ThrowsAnyAsync<Exception>(() => serials.TransferSerials("A", "S1", "01", "02"));
+            Assert.Equal(["01", "02"], db.Query(c => c.SASERI.Select(e => e.CodUbic).OrderBy(e => e).ToList()));
         }
 
         // Warehouses

@@ -164,7 +164,7 @@ namespace Repository.Tests
         }
 
         [Fact]
-        public void GetAllDocumentsByFilterAndCodUbic_MatchesNumberClientOrNameIgnoringCase_FortyAPage()
+        public void GetAllDocumentsByFilterAndCodUbic_MatchesNumberClientOrNameIgnoringCase_FortyAPage_CountOfAllMatches()
         {
             using var db = new Db();
             var day = new DateTime(2024, 3, 10);
@@ -181,7 +181,7 @@ namespace Repository.Tests
             Assert.Equal(["X-2"], Find("FERRET"));
 
             var (first, count) = dispatches.GetAllDocumentsByFilterAndCodUbic(0, "n-", "01", true, false, false, day, day);
-            Assert.Equal(40, count);
+            Assert.Equal(41, count);
             Assert.Equal("N-41", first.First().NumeroD);
             Assert.Equal(["N-01"], dispatches.GetAllDocumentsByFilterAndCodUbic(40, "n-", "01", true, false, false, day, day).Item1.Select(e => e.NumeroD));
         }
