@@ -77,10 +77,10 @@ AND CodClie = @p0
 ";
 
 
-                        var rawPendingInIvoicesReturn = await dbContext.Database.SqlQueryRaw<InvoicesToPayDto>(query, codClie).ToListAsync();
+                        var rawInvoicesToPay = await dbContext.Database.SqlQueryRaw<InvoicesToPayDto>(query, codClie).ToListAsync();
 
 
-                        return (rawPendingInIvoicesReturn, true, string.Empty);
+                        return (rawInvoicesToPay, true, string.Empty);
                     }
                     catch (Exception ex)
                     {
@@ -195,21 +195,21 @@ AND CodClie = @p0
 
                                 if (codCta != null && !string.IsNullOrEmpty(paymentInstrument.Clase))
                                 {
-                                    var (bank, bankTransfOk, bankTransfMsgError) = await _sbbancRepository.GetByCodBanc(paymentInstrument.Clase);
+                                    var (bank, bankLookupOk, bankLookupMsgError) = await _sbbancRepository.GetByCodBanc(paymentInstrument.Clase);
 
 
-                                    if (bankTransfOk)
+                                    if (bankLookupOk)
                                     {
                                         if (bank == null)
                                         {
-                                            throw new System.Exception("No se encontró el banco con código " + paymentInstrument.Clase + ". " + bankTransfMsgError);
+                                            throw new System.Exception("No se encontró el banco con código " + paymentInstrument.Clase + ". " + bankLookupMsgError);
                                         }
 
 
                                         decimal factor = paymentInstrument.OriginalExchangeRate > 1 ? paymentInstrument.ExchangeRate : paymentInstrument.OriginalExchangeRate;
 
 
-                                        var (registerBankOperationCod, registerBankOperationOk, registerBankOperationMsgRes) = await _bankRepository.TransferFromAccountToBank
+                                        var (_, registerBankOperationOk, registerBankOperationMsgRes) = await _bankRepository.TransferFromAccountToBank
                                         (
                                             codCta,
                                             bank.CodBanc,
@@ -232,7 +232,7 @@ AND CodClie = @p0
                                     }
                                     else
                                     {
-                                        throw new System.Exception("No se encontró el banco con código " + paymentInstrument.Clase + ". " + bankTransfMsgError);
+                                        throw new System.Exception("No se encontró el banco con código " + paymentInstrument.Clase + ". " + bankLookupMsgError);
                                     }
                                 }
                             }
@@ -314,7 +314,7 @@ AND CodClie = @p0
                                     CodUsua = payData.CodUsua,
                                     CodVend = payData.CodVend,
                                     NumeroD = debitNoteNumber,
-                                    Document = $"N/D por dif. cambiario".ToUpper(),
+                                    Document = "N/D por dif. cambiario".ToUpper(),
                                     Monto = payData.ExchangeDifference,
                                     MontoMEx = 0,
                                     MontoNeto = payData.ExchangeDifference,
@@ -370,7 +370,7 @@ AND CodClie = @p0
                                     CodUsua = payData.CodUsua,
                                     CodVend = payData.CodVend,
                                     NumeroD = creditNoteNumber,
-                                    Document = $"N/C por dif. cambiario".ToUpper(),
+                                    Document = "N/C por dif. cambiario".ToUpper(),
                                     Monto = payData.ExchangeDifference * -1,
                                     MontoMEx = 0,
                                     MontoNeto = payData.ExchangeDifference * -1,
@@ -551,7 +551,7 @@ AND CodClie = @p0
                                 var diferenciaTotalPagosMenosDocumentosSeleccionados = Math.Round(payData.PaymentInstruments.Sum(e => e.Amount) - payData.AmountToPay, 2);
 
 
-                                var referentialExcesAmount = diferenciaTotalPagosMenosDocumentosSeleccionados / payData.ExchangeRate;
+                                var referentialExcessAmount = diferenciaTotalPagosMenosDocumentosSeleccionados / payData.ExchangeRate;
 
 
                                 var advancePayOperation = new SAACXCEntity
@@ -565,16 +565,16 @@ AND CodClie = @p0
                                     FechaR = DateTime.Now,
                                     FechaT = DateTime.Now,
                                     CodEsta = payData.CodEsta,
-                                    Factor = diferenciaTotalPagosMenosDocumentosSeleccionados / referentialExcesAmount,
+                                    Factor = diferenciaTotalPagosMenosDocumentosSeleccionados / referentialExcessAmount,
                                     CodUsua = payData.CodUsua,
                                     CodVend = payData.CodVend,
                                     NumeroD = advancePayNumber,
                                     Document = $"N/C excedente op. {paymentOperationCXC.NumeroD}",
                                     Monto = diferenciaTotalPagosMenosDocumentosSeleccionados,
-                                    MontoMEx = referentialExcesAmount,
+                                    MontoMEx = referentialExcessAmount,
                                     MontoNeto = diferenciaTotalPagosMenosDocumentosSeleccionados,
                                     Saldo = diferenciaTotalPagosMenosDocumentosSeleccionados,
-                                    SaldoMEx = referentialExcesAmount,
+                                    SaldoMEx = referentialExcessAmount,
                                     SaldoOrg = diferenciaTotalPagosMenosDocumentosSeleccionados,
                                     SaldoAct = client.Saldo,
                                     TExento = diferenciaTotalPagosMenosDocumentosSeleccionados,
@@ -617,13 +617,12 @@ AND CodClie = @p0
                                 paymentOperationIVAWithholding.CodClie = payData.CodBene;
                                 paymentOperationIVAWithholding.FechaI = DateTime.Now;
                                 paymentOperationIVAWithholding.FechaE = payData.FechaE;
-                                paymentOperationIVAWithholding.FechaR = payData.IVAWithholdingDate; ;
+                                paymentOperationIVAWithholding.FechaR = payData.IVAWithholdingDate;
                                 paymentOperationIVAWithholding.FechaV = DateTime.Now;
                                 paymentOperationIVAWithholding.FechaT = DateTime.Now;
                                 paymentOperationIVAWithholding.CodEsta = payData.CodEsta;
                                 paymentOperationIVAWithholding.CodUsua = payData.CodUsua;
                                 paymentOperationIVAWithholding.CodVend = payData.CodVend;
-                                paymentOperationIVAWithholding.NroRegi = paymentOperationNroUnico;
                                 paymentOperationIVAWithholding.NumeroD = payData.IVAWithholdingNumber;
                                 paymentOperationIVAWithholding.NumeroT = payData.IVAWithholdingNumber;
                                 paymentOperationIVAWithholding.Document = $"RETEN. IVA: {payData.IVAWithholdingNumber}";
@@ -677,9 +676,8 @@ AND CodClie = @p0
                                 paymentOperationIncomeWithholding.CodEsta = payData.CodEsta;
                                 paymentOperationIncomeWithholding.CodUsua = payData.CodUsua;
                                 paymentOperationIncomeWithholding.CodVend = payData.CodVend;
-                                paymentOperationIncomeWithholding.NroRegi = paymentOperationNroUnico;
                                 paymentOperationIncomeWithholding.NumeroD = payData.NumeroD;
-                                paymentOperationIncomeWithholding.Document = $"RETENCIONES";
+                                paymentOperationIncomeWithholding.Document = "RETENCIONES";
                                 paymentOperationIncomeWithholding.BaseImpo = payData.TaxBase;
                                 paymentOperationIncomeWithholding.TExento = payData.ExemptAmount;
                                 paymentOperationIncomeWithholding.Monto = payData.WithholdingAmount;
@@ -884,7 +882,7 @@ AND CodClie = @p0
                                             CodUsua = payData.CodUsua,
                                             CodVend = payData.CodVend,
                                             NumeroD = advancePayOperationNumber,
-                                            Document = $"N/C por dif. cambiario".ToUpper(),
+                                            Document = "N/C por dif. cambiario".ToUpper(),
                                             Monto = montoDiferenciaCambiaria,
                                             MontoMEx = paymentInstrument.ReferentialAmount,
                                             MontoNeto = montoDiferenciaCambiaria,
@@ -959,7 +957,7 @@ AND CodClie = @p0
                                             // residue left by rate rounding is cleared. Without
                                             // this, the advance would still match the Saldo > 0.01
                                             // lookup and be picked again.
-                                            if (Math.Round(advancePay.SaldoMEx, 2) == (0.00M) && Math.Round(advancePay.Saldo, 2) > (0.00M))
+                                            if (Math.Round(advancePay.SaldoMEx, 2) == 0.00M && Math.Round(advancePay.Saldo, 2) > 0.00M)
                                             {
                                                 advancePay.Saldo = 0.00M;
                                             }
@@ -1006,14 +1004,14 @@ AND CodClie = @p0
                                 // row of this payment.
                                 if (codCta != null && !string.IsNullOrEmpty(paymentInstrument.Clase))
                                 {
-                                    var (bank, bankTransfOk, bankTransfMsgError) = await _sbbancRepository.GetByCodBanc(paymentInstrument.Clase);
+                                    var (bank, bankLookupOk, bankLookupMsgError) = await _sbbancRepository.GetByCodBanc(paymentInstrument.Clase);
 
 
-                                    if (bankTransfOk)
+                                    if (bankLookupOk)
                                     {
                                         if (bank == null)
                                         {
-                                            throw new System.Exception("No se encontró el banco con código " + paymentInstrument.Clase + ". " + bankTransfMsgError);
+                                            throw new System.Exception("No se encontró el banco con código " + paymentInstrument.Clase + ". " + bankLookupMsgError);
                                         }
 
 
@@ -1025,7 +1023,7 @@ AND CodClie = @p0
                                         decimal factor = paymentInstrument.OriginalExchangeRate > 1 ? paymentInstrument.ExchangeRate : paymentInstrument.OriginalExchangeRate;
 
 
-                                        var (registerBankOperationCod, registerBankOperationOk, registerBankOperationMsgRes) = await _bankRepository.TransferFromAccountToBank
+                                        var (_, registerBankOperationOk, registerBankOperationMsgRes) = await _bankRepository.TransferFromAccountToBank
                                         (
                                             codCta,
                                             bank.CodBanc,
@@ -1048,7 +1046,7 @@ AND CodClie = @p0
                                     }
                                     else
                                     {
-                                        throw new System.Exception("No se encontró el banco con código " + paymentInstrument.Clase + ". " + bankTransfMsgError);
+                                        throw new System.Exception("No se encontró el banco con código " + paymentInstrument.Clase + ". " + bankLookupMsgError);
                                     }
                                 }
                             }
@@ -1075,7 +1073,7 @@ AND CodClie = @p0
                                     // This clears the local residue once the reference balance
                                     // rounds to zero, so a settled document stops being listed as
                                     // pending by Saldo > 0.
-                                    if (Math.Round(doc.SaldoMEx, 2) == (0.00M) && Math.Round(doc.Saldo, 2) > (0.00M))
+                                    if (Math.Round(doc.SaldoMEx, 2) == 0.00M && Math.Round(doc.Saldo, 2) > 0.00M)
                                     {
                                         doc.Saldo = 0.00M;
                                     }
@@ -1305,7 +1303,7 @@ ORDER BY FechaE, NroUnico;
                         // Emision comes back as dd/mm/yy text (style 3) and is parsed with the
                         // current culture. This only matches the intended day under a day-first
                         // culture. The opening line relies on the SQL ordering being preserved.
-                        var previousDocuments = rawAccountState.LastOrDefault(e => DateTime.Parse(e.Emision) < dateFrom);
+                        var previousDocument = rawAccountState.LastOrDefault(e => DateTime.Parse(e.Emision) < dateFrom);
 
 
                         // The opening line is always first, with zeros when no earlier document
@@ -1316,9 +1314,9 @@ ORDER BY FechaE, NroUnico;
                             Numero = "",
                             Documento = "Saldo Anterior...",
                             Vencimiento = "",
-                            SaldoAct = (previousDocuments != null) ? previousDocuments.SaldoAct : 0.00M,
-                            SaldoActDs = (previousDocuments != null) ? previousDocuments.SaldoActDs : 0.00M,
-                            Factor = (previousDocuments != null) ? previousDocuments.Factor : 0.00M
+                            SaldoAct = (previousDocument != null) ? previousDocument.SaldoAct : 0.00M,
+                            SaldoActDs = (previousDocument != null) ? previousDocument.SaldoActDs : 0.00M,
+                            Factor = (previousDocument != null) ? previousDocument.Factor : 0.00M
                         });
 
 
@@ -1611,7 +1609,7 @@ AND SC.CodClie = @CodClie";
                                     CodUsua = payData.CodUsua,
                                     CodVend = payData.CodVend,
                                     NumeroD = debitNoteNumber,
-                                    Document = $"N/D por dif. cambiario".ToUpper(),
+                                    Document = "N/D por dif. cambiario".ToUpper(),
                                     Monto = payData.ExchangeDifference,
                                     MontoMEx = payData.ExchangeDifference / payData.ExchangeRate,
                                     MontoNeto = payData.ExchangeDifference,
@@ -1664,7 +1662,7 @@ AND SC.CodClie = @CodClie";
                                     CodUsua = payData.CodUsua,
                                     CodVend = payData.CodVend,
                                     NumeroD = creditNoteNumber,
-                                    Document = $"N/C por dif. cambiario".ToUpper(),
+                                    Document = "N/C por dif. cambiario".ToUpper(),
                                     Monto = payData.ExchangeDifference * -1,
                                     MontoMEx = payData.ExchangeDifference * -1 / payData.ExchangeRate,
                                     MontoNeto = payData.ExchangeDifference * -1,
@@ -1765,7 +1763,7 @@ AND SC.CodClie = @CodClie";
                             }
 
 
-                            var paymentOperationCXC = new SAACXCEntity
+                            var creditNoteOperation = new SAACXCEntity
                             {
                                 CodSucu = "00000",
                                 TipoCXC = "31",
@@ -1805,11 +1803,11 @@ AND SC.CodClie = @CodClie";
                             };
 
 
-                            dbContext.SAACXC.Add(paymentOperationCXC);
+                            dbContext.SAACXC.Add(creditNoteOperation);
                             await dbContext.SaveChangesAsync();
 
 
-                            int creditNoteOperationNroUnico = paymentOperationCXC.NroUnico;
+                            int creditNoteOperationNroUnico = creditNoteOperation.NroUnico;
 
 
                             #region PagCXC
@@ -1846,7 +1844,7 @@ AND SC.CodClie = @CodClie";
                                 sapagcxc.Add(new SAPAGCXCEntity
                                 {
                                     CodClie = payData.CodBene,
-                                    NroPpal = paymentOperationCXC.NroUnico,
+                                    NroPpal = creditNoteOperation.NroUnico,
                                     NroRegi = payDetailed.NroUnico,
                                     TipoCXC = payDetailed.TipoDoc,
                                     MontoDocA = payDetailed.DocumentAmount,

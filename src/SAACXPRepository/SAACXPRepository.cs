@@ -239,9 +239,9 @@ FROM SAACXP
 WHERE Saldo > 0
 AND TipoCxP IN ('10', '30', '60','70')
 AND CodProv = @p0";
-                var advances = await _dbContext.Database.SqlQueryRaw<PendingDocumentsDto>(query, codProv).ToListAsync();
+                var documents = await _dbContext.Database.SqlQueryRaw<PendingDocumentsDto>(query, codProv).ToListAsync();
 
-                return (advances, true, string.Empty);
+                return (documents, true, string.Empty);
             }
             catch (Exception ex)
             {
@@ -402,7 +402,7 @@ AND SC.CodProv = @p0
                             // be zero for any instrument that reaches the bank. With no Refere,
                             // the reference is the date as ddMMyy padded on the left to seven
                             // characters, so six digits gain one leading zero.
-                            var (operationNroUnico, success2, message2) = await _bankRepository.TransferFromBankToAccount(
+                            var (_, transferSuccess, transferMessage) = await _bankRepository.TransferFromBankToAccount(
                                 codCta,
                                 bankEntity.CodBanc,
                                 advancePayData.CodBene,
@@ -416,8 +416,8 @@ AND SC.CodProv = @p0
                                 advancePayData.Note3);
                             // A failed transfer throws so that the catch block rolls back every
                             // row written so far.
-                            if(!success2)
-                                throw new Exception($"Error al registrar la operación bancaria: {message2}");
+                            if(!transferSuccess)
+                                throw new Exception($"Error al registrar la operación bancaria: {transferMessage}");
                         }
                         else
                         {
@@ -470,7 +470,7 @@ AND SC.CodProv = @p0
                 {
                     // The note number comes from today's date, so two notes on the same day get
                     // the same NumeroD.
-                    string numeroND = "N/C " + DateTime.Now.ToString("yyyyMMdd");
+                    string numeroNC = "N/C " + DateTime.Now.ToString("yyyyMMdd");
                     var exchangeDifferenceOperation = new SAACXPEntity
                     {
                         CodSucu = "00000",
@@ -484,7 +484,7 @@ AND SC.CodProv = @p0
                         CodEsta = payData.CodEsta,
                         Factor = payData.ExchangeRate,
                         CodUsua = payData.CodUsua,
-                        NumeroD = numeroND,
+                        NumeroD = numeroNC,
                         Document = $"N/C por dif. cambiario en pago {payData.NumeroD}",
                         Monto = payData.ExchangeDifference,
                         MontoMEx = 0.00m,
@@ -508,7 +508,7 @@ AND SC.CodProv = @p0
                     payData.PaymentDetailed.Add(new CxCPayDetailedDto
                     {
                         NroUnico = exchangeDifferenceOperation.NroUnico,
-                        NumeroD = numeroND,
+                        NumeroD = numeroNC,
                         AmountToPay = payData.ExchangeDifference,
                         DocumentAmount = payData.ExchangeDifference,
                         OriginalExchangeRate = payData.ExchangeRate,
@@ -623,7 +623,7 @@ AND SC.CodProv = @p0
                 // For example, 1000 to pay with 120 IVA and 20 ISLR withheld gives Monto 860.
                 // RetenIVA is the sum of the per-document IVA withholdings, not
                 // payData.IVAWithholdingAmount.
-                var paymentOperationCXC = new SAACXPEntity
+                var paymentOperation = new SAACXPEntity
                 {
                     CodSucu = "00000",
                     TipoCXP = "41", //PAG
@@ -665,11 +665,11 @@ AND SC.CodProv = @p0
                     Notas10 = payData.Note10
                 };
 
-                _dbContext.SAACXP.Add(paymentOperationCXC);
+                _dbContext.SAACXP.Add(paymentOperation);
                 // Saved now so NroUnico exists. The withholding headers, application rows and
                 // instrument rows all point to it.
                 await _dbContext.SaveChangesAsync();
-                int paymentOperationNroUnico = paymentOperationCXC.NroUnico;
+                int paymentOperationNroUnico = paymentOperation.NroUnico;
 
                 // The check compares against TotalAmountToPay, but the advance amount uses
                 // AmountToPay. For example, instruments of 1200 against 1000 give an advance of
@@ -694,7 +694,7 @@ AND SC.CodProv = @p0
                         CodEsta = payData.CodEsta,
                         Factor = amountMonto / amountMontoMEx,
                         CodUsua = payData.CodUsua,
-                        Document = $"N/C excedente op. {paymentOperationCXC.NumeroD}",
+                        Document = $"N/C excedente op. {paymentOperation.NumeroD}",
                         Monto = amountMonto,
                         MontoMEx = amountMontoMEx,
                         MontoNeto = amountMonto,
@@ -720,12 +720,12 @@ AND SC.CodProv = @p0
                 // The entity is created even when no IVA withholding applies, so the application
                 // loop can always read its NroUnico. It stays 0 if never saved.
                 SAACXPEntity saacxpWithholdingIVA = new();
-                List<Entities.APPDtos.CXC.CxCPayDetailedDto> withholdingsIVA = payData.PaymentDetailed.Where(e => e.IVAWithholdingAmount > 0.00m).ToList();
+                List<CxCPayDetailedDto> withholdingsIVA = payData.PaymentDetailed.Where(e => e.IVAWithholdingAmount > 0.00m).ToList();
                 // The IVA withholding header (type 81) settles nothing by itself. Its value
                 // reaches each document through EsReten application rows added later.
                 if (payData.IVAWithholdingAmount > 0.00m)
                 {
-                    saacxpWithholdingIVA.NroRegi = paymentOperationCXC.NroUnico;
+                    saacxpWithholdingIVA.NroRegi = paymentOperation.NroUnico;
                     saacxpWithholdingIVA.CodSucu = "00000";
                     saacxpWithholdingIVA.TipoCXP = "81";//RET
                     saacxpWithholdingIVA.CodProv = payData.CodBene;
@@ -736,7 +736,6 @@ AND SC.CodProv = @p0
                     saacxpWithholdingIVA.FechaT = DateTime.Now;
                     saacxpWithholdingIVA.CodEsta = payData.CodEsta;
                     saacxpWithholdingIVA.CodUsua = payData.CodUsua;
-                    saacxpWithholdingIVA.NroRegi = paymentOperationCXC.NroUnico;
                     saacxpWithholdingIVA.NumeroD = payData.IVAWithholdingNumber;
                     saacxpWithholdingIVA.Document = $"RETEN. IVA: {payData.IVAWithholdingNumber}";
                     saacxpWithholdingIVA.BaseImpo = payData.TaxBase;
@@ -825,7 +824,7 @@ AND SC.CodProv = @p0
                 // documents only through EsReten application rows.
                 if (payData.WithholdingAmount > 0.00M)
                 {
-                    saacxpWithholding.NroRegi = paymentOperationCXC.NroUnico;
+                    saacxpWithholding.NroRegi = paymentOperation.NroUnico;
                     saacxpWithholding.CodSucu = "00000";
                     saacxpWithholding.TipoCXP = "20";//RET 
                     saacxpWithholding.CodProv = payData.CodBene;
@@ -836,7 +835,6 @@ AND SC.CodProv = @p0
                     saacxpWithholding.FechaT = DateTime.Now;
                     saacxpWithholding.CodEsta = payData.CodEsta;
                     saacxpWithholding.CodUsua = payData.CodUsua;
-                    saacxpWithholding.NroRegi = paymentOperationCXC.NroUnico;
                     saacxpWithholding.NumeroD = payData.ISLRWithholdingNumber;
                     saacxpWithholding.Document = $"RETEN. ISLR {payData.ISLRWithholdingNumber}";
                     saacxpWithholding.BaseImpo = payData.TaxBase;
@@ -919,7 +917,7 @@ AND TipoCxP = '20'
                     sapagcxp.Add(new SAPAGCXPEntity
                     {
                         CodProv = payData.CodBene,
-                        NroPpal = paymentOperationCXC.NroUnico,
+                        NroPpal = paymentOperation.NroUnico,
                         NroRegi = item.NroUnico,
                         TipoCxP = item.TipoDoc,
                         MontoDocA = item.DocumentAmount,
@@ -1010,7 +1008,7 @@ AND TipoCxP = '20'
                     {
                         string numeroNC = "N/C " + paymentInstrument.FechaE.ToString("yyyyMMdd");
                         decimal montoNC = (paymentInstrument.ReferentialAmount * paymentInstrument.ExchangeRate) - (paymentInstrument.ReferentialAmount * paymentInstrument.OriginalExchangeRate);
-                        var exchangeDifferenceOperationCxC = new SAACXPEntity
+                        var exchangeDifferenceOperation = new SAACXPEntity
                         {
                             CodSucu = "00000",
                             CodProv = payData.CodBene,
@@ -1024,7 +1022,7 @@ AND TipoCxP = '20'
                             CodEsta = payData.CodEsta,
                             Factor = paymentInstrument.ExchangeRate,
                             CodUsua = payData.CodUsua,
-                            Document = $"N/C por dif. cambiario",
+                            Document = "N/C por dif. cambiario",
                             Monto = montoNC,
                             MontoMEx = paymentInstrument.ReferentialAmount,
                             MontoNeto = montoNC,
@@ -1036,7 +1034,7 @@ AND TipoCxP = '20'
                             FromTran = 1,
                             EsUnPago = 0,
                         };
-                        _dbContext.SAACXP.Add(exchangeDifferenceOperationCxC);
+                        _dbContext.SAACXP.Add(exchangeDifferenceOperation);
                     }
                     // Advance instruments (TipoIns 6) are paid from the provider's open advances
                     // one record at a time until the referential amount rounds to zero. Each pass
@@ -1045,45 +1043,45 @@ AND TipoCxP = '20'
                     while (paymentInstrument.TipoIns == 6
                         && Math.Round(paymentInstrument.ReferentialAmount, 2) > 0)
                     {
-                        var itemToPayFactor = await _dbContext.SAACXP.Where(e => e.TipoCXP == "50" 
+                        var advance = await _dbContext.SAACXP.Where(e => e.TipoCXP == "50" 
                             && e.CodProv == payData.CodBene 
                             && e.Saldo > 0.01m)
                                 .FirstOrDefaultAsync();
-                        if (itemToPayFactor != null)
+                        if (advance != null)
                         {
                             // Each pass takes at most the advance's foreign balance. For example,
                             // 150 to cover against an advance with SaldoMEx 100 and Factor 35
                             // takes 100, worth 3500, and leaves 50 for the next advance.
                             var itemToPayAmount = paymentInstrument.ReferentialAmount;
 
-                            if (itemToPayAmount > itemToPayFactor.SaldoMEx)
-                                itemToPayAmount = itemToPayFactor.SaldoMEx;
+                            if (itemToPayAmount > advance.SaldoMEx)
+                                itemToPayAmount = advance.SaldoMEx;
 
                             saipacxp.Add(new SAIPACXPEntity
                             {
-                                NroPpal = paymentOperationCXC.NroUnico,
+                                NroPpal = paymentOperation.NroUnico,
                                 CodTarj = paymentInstrument.CodTarj,
-                                Descrip = itemToPayFactor.Document,
+                                Descrip = advance.Document,
                                 TipoPag = paymentInstrument.TipoIns,
-                                Refere = itemToPayFactor.NumeroD,
+                                Refere = advance.NumeroD,
                                 TipoTra = 0,
                                 FechaE = paymentInstrument.FechaE,
-                                Monto = itemToPayAmount * itemToPayFactor.Factor,
+                                Monto = itemToPayAmount * advance.Factor,
                                 RetencT = 0m,
                                 Factor = (paymentInstrument.OriginalExchangeRate > 1 ? paymentInstrument.ExchangeRate : paymentInstrument.OriginalExchangeRate),
                                 MontoMEx = itemToPayAmount,
                             });
 
                             // Actualizar el SaldoMEx
-                            itemToPayFactor.SaldoMEx -= itemToPayAmount;
+                            advance.SaldoMEx -= itemToPayAmount;
                             // PagosA and the advance's Saldo are cut by the same local amount.
-                            provider.PagosA -= itemToPayAmount * itemToPayFactor.Factor;
-                            itemToPayFactor.Saldo -= itemToPayAmount * itemToPayFactor.Factor;
+                            provider.PagosA -= itemToPayAmount * advance.Factor;
+                            advance.Saldo -= itemToPayAmount * advance.Factor;
                             // Once the foreign balance rounds to zero at two decimals, the local
                             // leftover is cleared.
-                            if (Math.Round(itemToPayFactor.SaldoMEx, 2) == 0.00m && Math.Round(itemToPayFactor.Saldo, 2) > 0.00m)
-                                itemToPayFactor.Saldo = 0.00m;
-                            _dbContext.SAACXP.Update(itemToPayFactor);
+                            if (Math.Round(advance.SaldoMEx, 2) == 0.00m && Math.Round(advance.Saldo, 2) > 0.00m)
+                                advance.Saldo = 0.00m;
+                            _dbContext.SAACXP.Update(advance);
                             // Saved on every pass so the next query sees the reduced balance and
                             // moves on once an advance is used up.
                             await _dbContext.SaveChangesAsync();
@@ -1103,7 +1101,7 @@ AND TipoCxP = '20'
                     if (paymentInstrument.TipoIns != 6)
                         saipacxp.Add(new SAIPACXPEntity
                         {
-                            NroPpal = paymentOperationCXC.NroUnico,
+                            NroPpal = paymentOperation.NroUnico,
                             CodTarj = paymentInstrument.CodTarj,
                             Descrip = paymentInstrument.Descrip,
                             TipoPag = paymentInstrument.TipoIns,
@@ -1130,7 +1128,7 @@ AND TipoCxP = '20'
                                 throw new Exception($"No se encontró el banco con código {paymentInstrument.Clase}. {message}");
 
                             var exchangeRate = paymentInstrument.OriginalExchangeRate > 1 ? paymentInstrument.ExchangeRate : paymentInstrument.OriginalExchangeRate == 0 ? 1 : paymentInstrument.OriginalExchangeRate;
-                            var (operationNroUnico, success2, message2) = await _bankRepository.TransferFromBankToAccount(
+                            var (_, transferSuccess, transferMessage) = await _bankRepository.TransferFromBankToAccount(
                                 codCta,
                                 bankEntity.CodBanc,
                                 payData.CodBene,
@@ -1143,8 +1141,8 @@ AND TipoCxP = '20'
                                 paymentInstrument.OriginalExchangeRate > 1 ? payData.Note1 : payData.Note2,
                                 paymentInstrument.OriginalExchangeRate > 1 ? payData.Note2 : payData.Note3
                                 );
-                            if (!success2)
-                                throw new Exception($"Error al registrar la operación bancaria: {message2}");
+                            if (!transferSuccess)
+                                throw new Exception($"Error al registrar la operación bancaria: {transferMessage}");
                         }
                         else
                         {
@@ -1212,7 +1210,7 @@ AND TipoCxP = '20'
                 // as a detail line and is then paid down to 0 by the application loop below.
                 if (payData.ApplyExchangeDifference && payData.ExchangeDifference > 0)
                 {
-                    string numeroND = "N/C " + DateTime.Now.ToString("yyyyMMdd");
+                    string numeroNC = "N/C " + DateTime.Now.ToString("yyyyMMdd");
                     var exchangeDifferenceOperation = new SAACXPEntity
                     {
                         CodSucu = "00000",
@@ -1226,7 +1224,7 @@ AND TipoCxP = '20'
                         CodEsta = payData.CodEsta,
                         Factor = payData.ExchangeRate,
                         CodUsua = payData.CodUsua,
-                        NumeroD = numeroND,
+                        NumeroD = numeroNC,
                         Document = "N/D por dif. cambiario",
                         Monto = payData.ExchangeDifference,
                         MontoMEx = payData.ExchangeDifference / payData.ExchangeRate,
@@ -1248,7 +1246,7 @@ AND TipoCxP = '20'
                     payData.PaymentDetailed.Add(new CxCPayDetailedDto
                     {
                         NroUnico = exchangeDifferenceOperation.NroUnico,
-                        NumeroD = numeroND,
+                        NumeroD = numeroNC,
                         AmountToPay = payData.ExchangeDifference,
                         DocumentAmount = payData.ExchangeDifference,
                         OriginalExchangeRate = payData.ExchangeRate,
@@ -1355,7 +1353,7 @@ AND TipoCxP = '20'
 
                 // Saldo is not set, so the header keeps the entity's default balance. Its running
                 // balance is shown net of the full AmountToPay.
-                var paymentOperationCXC = new SAACXPEntity
+                var debitNoteOperation = new SAACXPEntity
                 {
                     CodSucu = "00000",
                     TipoCXP = "21", //N/D
@@ -1392,10 +1390,10 @@ AND TipoCxP = '20'
                     Notas10 = payData.Note10
                 };
 
-                _dbContext.SAACXP.Add(paymentOperationCXC);
+                _dbContext.SAACXP.Add(debitNoteOperation);
                 await _dbContext.SaveChangesAsync();
 
-                int paymentOperationNroUnico = paymentOperationCXC.NroUnico;
+                int debitNoteOperationNroUnico = debitNoteOperation.NroUnico;
 
                 List<SAPAGCXPEntity> sapagcxp = new();
 
@@ -1417,7 +1415,7 @@ AND TipoCxP = '20'
                     sapagcxp.Add(new SAPAGCXPEntity
                     {
                         CodProv = payData.CodBene,
-                        NroPpal = paymentOperationCXC.NroUnico,
+                        NroPpal = debitNoteOperation.NroUnico,
                         NroRegi = item.NroUnico,
                         TipoCxP = item.TipoDoc,
                         MontoDocA = item.DocumentAmount,
@@ -1457,7 +1455,7 @@ AND TipoCxP = '20'
                 _dbContext.SAPROV.Update(provider);
                 await _dbContext.SaveChangesAsync();
                 await transaction.CommitAsync();
-                return (paymentOperationNroUnico, exchangeDifferenceOperationNroUnico, true, string.Empty);
+                return (debitNoteOperationNroUnico, exchangeDifferenceOperationNroUnico, true, string.Empty);
             }
             catch (Exception ex)
             {
@@ -1670,14 +1668,14 @@ AND SC.EsReten = 1
                     if (paymentInstrument != null)
                     {
                         _dbContext.SAIPACOM.Remove(paymentInstrument);
-                        var doc2 = await _dbContext.SACOMP.FirstOrDefaultAsync(e => e.NumeroD == documentOrigin.NumeroD && e.CodProv == documentOrigin.CodProv && e.TipoCom == "H");
-                        if (doc2 != null)
+                        var purchase = await _dbContext.SACOMP.FirstOrDefaultAsync(e => e.NumeroD == documentOrigin.NumeroD && e.CodProv == documentOrigin.CodProv && e.TipoCom == "H");
+                        if (purchase != null)
                         {
-                            doc2.RetenIVA -= paymentInstrument.Monto;
-                            doc2.Contado -= paymentInstrument.Monto;
-                            doc2.Credito += paymentInstrument.Monto;
-                            doc2.NumeroR = null;
-                            _dbContext.SACOMP.Update(doc2);
+                            purchase.RetenIVA -= paymentInstrument.Monto;
+                            purchase.Contado -= paymentInstrument.Monto;
+                            purchase.Credito += paymentInstrument.Monto;
+                            purchase.NumeroR = null;
+                            _dbContext.SACOMP.Update(purchase);
                         }
                     }
                     await _dbContext.SaveChangesAsync();
@@ -1739,16 +1737,16 @@ AND SC.EsReten = 1
                     if (paymentInstruments != null)
                     {
                         _dbContext.SAIPACOM.RemoveRange(paymentInstruments);
-                        var doc2 = await _dbContext.SACOMP.FirstOrDefaultAsync(e => e.NumeroD == documentOrigin.NumeroD && e.CodProv == documentOrigin.CodProv && e.TipoCom == "H");
+                        var purchase = await _dbContext.SACOMP.FirstOrDefaultAsync(e => e.NumeroD == documentOrigin.NumeroD && e.CodProv == documentOrigin.CodProv && e.TipoCom == "H");
                         
-                        if (doc2 != null)
+                        if (purchase != null)
                         {
                             // The purchase's CancelI is set to zero. Contado and Credito move by
                             // the total of the removed lines.
-                            doc2.CancelI = 0.00m;
-                            doc2.Contado -= paymentInstruments.Sum(e => e.Monto);
-                            doc2.Credito += paymentInstruments.Sum(e => e.Monto);
-                            _dbContext.SACOMP.Update(doc2);
+                            purchase.CancelI = 0.00m;
+                            purchase.Contado -= paymentInstruments.Sum(e => e.Monto);
+                            purchase.Credito += paymentInstruments.Sum(e => e.Monto);
+                            _dbContext.SACOMP.Update(purchase);
                         }
                     }
                     await _dbContext.SaveChangesAsync();
