@@ -502,7 +502,7 @@ namespace Repository.BankRepository
                 var conf = await dbContext.SBCONF.FromSqlRaw("SELECT * FROM SBCONF WITH (UPDLOCK)").FirstOrDefaultAsync();
                 var bankTo = await dbContext.SBBANC.FirstOrDefaultAsync(e => e.CodBanc == codBankTo);
                 int nOpe = conf.NOpe1;
-                int nOpe4 = conf.NOpe4;
+                int nroComp = conf.NOpe4;
 
                 List<SBTRANEntity> sbtran = [];
                 List<SBDTRNEntity> sbdtrn = [];
@@ -540,7 +540,7 @@ namespace Repository.BankRepository
                     Comentario3 = commentary3,
                     AOD = "+",
                     NOpe = nOpe,
-                    NroComp = nOpe4,
+                    NroComp = nroComp,
                     CRefer = $"@{accountsFrom.FirstOrDefault()!.CodCta}",
                     CodEsta = codEsta,
                     CodUsua = codUsua,
@@ -657,7 +657,7 @@ namespace Repository.BankRepository
                             Comentario2 = commentary2,
                             Comentario3 = commentary3,
                             NOpe = nOpe,
-                            NroComp = nOpe4,
+                            NroComp = nroComp,
                             CRefer = $"^{codBankTo}",
                             CodEsta = codEsta,
                             CodUsua = codUsua,
@@ -736,12 +736,11 @@ namespace Repository.BankRepository
                 // from this one figure.
                 var totalAmount = accountsTo.Sum(e => e.Amount * e.AmountSign);
                 var conf = await dbContext.SBCONF.FromSqlRaw("SELECT * FROM SBCONF WITH (UPDLOCK)").FirstOrDefaultAsync();
-                // Despite the variable name, this is the row for codBankFrom, the single bank this
-                // batch pays out of. Its balance is changed by totalAmount once all the per-entry
-                // work is done.
-                var bankTo = await dbContext.SBBANC.FirstOrDefaultAsync(e => e.CodBanc == codBankFrom);
+                // The row for codBankFrom, the single bank this batch pays out of. Its balance is
+                // changed by totalAmount once all the per-entry work is done.
+                var bankFrom = await dbContext.SBBANC.FirstOrDefaultAsync(e => e.CodBanc == codBankFrom);
                 int nOpe = conf.NOpe1;
-                int nOpe5 = conf.NOpe5;
+                int nroComp = conf.NOpe5;
 
                 List<SBTRANEntity> sbtran = [];
                 List<SBDTRNEntity> sbdtrn = [];
@@ -779,7 +778,7 @@ namespace Repository.BankRepository
                     Comentario3 = commentary3,
                     AOD = "-",
                     NOpe = nOpe,
-                    NroComp = nOpe5,
+                    NroComp = nroComp,
                     CRefer = "@",
                     CodEsta = codEsta,
                     CodUsua = codUsua,
@@ -891,7 +890,7 @@ namespace Repository.BankRepository
                             Fecha = operationDate,
                             AOD = account.AmountSign == 1 ? "-" : "+",
                             NOpe = nOpe,
-                            NroComp = nOpe5,
+                            NroComp = nroComp,
                             CRefer = $"^{codBankFrom}",
                             CodEsta = codEsta,
                             CodUsua = codUsua,
@@ -914,9 +913,9 @@ namespace Repository.BankRepository
 
                         // As in the many-to-one case, a missing bank code throws and rolls back
                         // the batch, and repeated codes accumulate on the same tracked entity.
-                        var bankFrom = await dbContext.SBBANC.FirstOrDefaultAsync(e => e.CodBanc == account.CodCta);
-                        bankFrom.SaldoAct += account.Amount * -1 * account.AmountSign;
-                        dbContext.SBBANC.Update(bankFrom);
+                        var bankTo = await dbContext.SBBANC.FirstOrDefaultAsync(e => e.CodBanc == account.CodCta);
+                        bankTo.SaldoAct += account.Amount * -1 * account.AmountSign;
+                        dbContext.SBBANC.Update(bankTo);
                     }
                 }
 
@@ -931,8 +930,8 @@ namespace Repository.BankRepository
                 await dbContext.Database.ExecuteSqlRawAsync("UPDATE SBCONF SET NOpe1 += 1, NOpe5 += 1");
                 // Adds the signed total to the paying bank's balance as the last step before
                 // commit.
-                bankTo.SaldoAct += totalAmount;
-                dbContext.SBBANC.Update(bankTo);
+                bankFrom.SaldoAct += totalAmount;
+                dbContext.SBBANC.Update(bankFrom);
                 await dbContext.SaveChangesAsync();
 
                 await transaction.CommitAsync();

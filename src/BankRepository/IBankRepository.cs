@@ -3,7 +3,7 @@ using Entities.AppDtos;
 namespace Repository.BankRepository
 {
     /// <summary>
-    /// Bank movements. Each method returns a reference number, an error flag and a message instead
+    /// Bank movements. Each method returns a reference number, a success flag and a message instead
     /// of throwing.
     /// </summary>
     public interface IBankRepository

@@ -87,11 +87,10 @@ namespace Repository.DispatchRepository
                     // Unlike the filtered list, this loads every item and serial of the document,
                     // including those at other locations. The location only decides which document
                     // qualifies.
-                    var q = context.RPDispatch
+                    return context.RPDispatch
                         .Include(e => e.Items)
                         .ThenInclude(t => t.Serials)
                         .Where(e => e.NumeroD == numeroD && e.Items.Any(item => item.CodUbic == codUbic)).FirstOrDefault();
-                    return q;
                 }
                 catch (Exception ex)
                 {
@@ -115,11 +114,11 @@ namespace Repository.DispatchRepository
                 {
                     // Only serials marked dispatched are loaded, so only those are reset and
                     // logged.
-                    var q = await dbContext.RPDispatch
+                    var dispatch = await dbContext.RPDispatch
                         .Include(e => e.Items.Where(t => t.CodUbic == codUbic))
                         .ThenInclude(e => e.Serials.Where(t => t.Dispatched == 1))
                         .FirstOrDefaultAsync(e => e.ID == dispatchID);
-                    foreach (var item in q.Items)
+                    foreach (var item in dispatch.Items)
                     {
                         // ToDispatch carries the negated quantity into the history row. For
                         // example, Dispatched 3 becomes ToDispatch -3 and Dispatched 0.
@@ -136,8 +135,8 @@ namespace Repository.DispatchRepository
                                 {
                                     CodEsta = codEsta,
                                     CodUsua = codUsua,
-                                    CodClie = q.CodClie,
-                                    DescripClie = q.DescripClie,
+                                    CodClie = dispatch.CodClie,
+                                    DescripClie = dispatch.DescripClie,
                                     CodItem = item.CodItem,
                                     CodUbic = item.CodUbic,
                                     Date = DateTime.Now,
@@ -148,7 +147,7 @@ namespace Repository.DispatchRepository
                                     Dispatched = -1,
                                     Marca = item.Marca,
                                     NroLote = item.NroLote,
-                                    NumeroD = q.NumeroD,
+                                    NumeroD = dispatch.NumeroD,
                                     Refere = item.Refere,
                                     Serial = serial.Serial
                                 };
@@ -161,8 +160,8 @@ namespace Repository.DispatchRepository
                             {
                                 CodEsta = codEsta,
                                 CodUsua = codUsua,
-                                CodClie = q.CodClie,
-                                DescripClie = q.DescripClie,
+                                CodClie = dispatch.CodClie,
+                                DescripClie = dispatch.DescripClie,
                                 CodItem = item.CodItem,
                                 CodUbic = item.CodUbic,
                                 Date = DateTime.Now,
@@ -173,17 +172,17 @@ namespace Repository.DispatchRepository
                                 Dispatched = item.ToDispatch,
                                 Marca = item.Marca,
                                 NroLote = item.NroLote,
-                                NumeroD = q.NumeroD,
+                                NumeroD = dispatch.NumeroD,
                                 Refere = item.Refere
                             };
                             dbContext.RPDispatchHistory.Add(his);
                         }
                     }
                     // A reversed document is no longer fully dispatched.
-                    q.State = (short)DispatchStatus.PENDIENTE;
+                    dispatch.State = (short)DispatchStatus.PENDIENTE;
                     // Nothing reaches the database until SaveChangesAsync, and the commit only
                     // follows a successful save.
-                    dbContext.RPDispatch.Update(q);
+                    dbContext.RPDispatch.Update(dispatch);
                     await dbContext.SaveChangesAsync();
                     await transaction.CommitAsync();
                     return (true, "");
@@ -211,7 +210,7 @@ namespace Repository.DispatchRepository
             {
                 try
                 {
-                    var q = await dbContext.RPDispatch
+                    var loadedDispatch = await dbContext.RPDispatch
                         .Include(e => e.Items)
                         .ThenInclude(e => e.Serials)
                         .FirstOrDefaultAsync(e => e.ID == dispatch.ID);
@@ -222,10 +221,10 @@ namespace Repository.DispatchRepository
                     {
                         // Each caller item is matched by ID to the loaded item, and changes are
                         // made only on the loaded entity.
-                        var psItem = q.Items.FirstOrDefault(e => e.ID == item.ID);
+                        var loadedItem = loadedDispatch.Items.FirstOrDefault(e => e.ID == item.ID);
                         // The quantity is added to what was already dispatched, so applying the
                         // same request twice counts it twice.
-                        psItem.Dispatched += item.ToDispatch;
+                        loadedItem.Dispatched += item.ToDispatch;
                         // When the caller marked serials, each one is flagged on the loaded item
                         // and logged on its own row with Dispatched 1. Otherwise one row records
                         // the whole quantity.
@@ -233,7 +232,7 @@ namespace Repository.DispatchRepository
                         {
                             foreach (var serial in item.Serials.Where(e => e.Dispatched == 1).ToList())
                             {
-                                psItem.Serials.FirstOrDefault(e => e.ID == serial.ID).Dispatched = 1;
+                                loadedItem.Serials.FirstOrDefault(e => e.ID == serial.ID).Dispatched = 1;
                                 var his = new DispatchHistoryEntity
                                 {
                                     CodUsua = codUsua,
@@ -284,15 +283,15 @@ namespace Repository.DispatchRepository
                     // State is recomputed over all loaded items of the document, not only one
                     // location's. For example, invoiced 10 and dispatched 10 gives COMPLETO, while
                     // dispatched 7 stays PENDIENTE.
-                    var qtyInvoiced = q.Items.Sum(e => e.Invoiced);
-                    var qtyDispatched = q.Items.Sum(e => e.Dispatched);
+                    var qtyInvoiced = loadedDispatch.Items.Sum(e => e.Invoiced);
+                    var qtyDispatched = loadedDispatch.Items.Sum(e => e.Dispatched);
                     if (qtyInvoiced == qtyDispatched)
-                        q.State = (short)DispatchStatus.COMPLETO;
+                        loadedDispatch.State = (short)DispatchStatus.COMPLETO;
                     else
-                        q.State = (short)DispatchStatus.PENDIENTE;
+                        loadedDispatch.State = (short)DispatchStatus.PENDIENTE;
 
                     // Marks the document and its loaded items for update before the single save.
-                    dbContext.RPDispatch.Update(q);
+                    dbContext.RPDispatch.Update(loadedDispatch);
                     await dbContext.SaveChangesAsync();
                     await transaction.CommitAsync();
 

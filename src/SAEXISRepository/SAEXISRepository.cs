@@ -211,7 +211,7 @@ namespace Repository.SAEXISRepository
                     // without a null check; the catch then rolls back.
                     var existingProduct = await dbContext.SAPROD
                                                             .FirstOrDefaultAsync(e => e.CodProd == codprod);
-                    existingProduct.Pedido = existingProduct.Pedido += quantity;
+                    existingProduct.Pedido += quantity;
                     dbContext.SAPROD.Update(existingProduct);
                     await dbContext.SaveChangesAsync();
 
@@ -221,7 +221,7 @@ namespace Repository.SAEXISRepository
 
                     if (existingRecord != null)
                     {
-                        existingRecord.CantCom = existingRecord.CantCom += quantity;
+                        existingRecord.CantCom += quantity;
                         dbContext.SAEXIS.Update(existingRecord);
                     }
                     else
