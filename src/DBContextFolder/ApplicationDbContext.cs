@@ -15,7 +15,7 @@ namespace Repository.DBContextFolder
         /// This is only used by OnConfiguring to turn the config file text into a connection
         /// string.
         /// </summary>
-        private readonly ICryptographyUtility _cryptograpy;
+        private readonly ICryptographyUtility _cryptography;
         public virtual DbSet<LicenseEntity> License { get; set; }
 
         public virtual DbSet<ReportEntity> Reports{ get; set; }
@@ -132,7 +132,7 @@ namespace Repository.DBContextFolder
         /// by injection, so OnConfiguring always decrypts with that concrete type.
         /// </summary>
         public ApplicationDbContext() {
-            _cryptograpy = new CryptographyUtility();
+            _cryptography = new CryptographyUtility();
         }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
@@ -154,11 +154,10 @@ namespace Repository.DBContextFolder
                     // but the encrypted connection string.
                     var textFile = File.ReadAllText(fullPath);
                     // Whatever Decrypt returns becomes the connection string.
-                    strConnection = _cryptograpy.Decrypt(textFile);
+                    strConnection = _cryptography.Decrypt(textFile);
                 }
                 catch (Exception)
                 {
-                    strConnection = "";
                     // A missing or unreadable file, or a failed decryption, surfaces as the
                     // original exception, so the context cannot be configured without a valid
                     // file.

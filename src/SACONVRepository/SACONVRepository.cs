@@ -33,11 +33,11 @@ namespace Repository.SACONVRepository
                                                                         && DateTime.Now >= c.FechaE && DateTime.Now <= c.FechaV);
 
                 // A missing or inactive agreement still reports success, with a null result.
-                return new ValueTuple<SACONVEntity?, bool, string>(result, true, "");
+                return (result, true, "");
             }
             catch (Exception ex)
             {
-                return new ValueTuple<SACONVEntity?, bool, string>(null, false, ex.Message);
+                return (null, false, ex.Message);
             }
         }
     }

@@ -13,10 +13,10 @@ namespace Repository.SADEPORepository
 {
     public class SADEPORepository : ISADEPORepository
     {
-        private readonly Autofac.ILifetimeScope _scope;
+        private readonly ILifetimeScope _scope;
         private readonly IAdditionalSAINTTablesRepository _additionalSAINTTablesRepository;
 
-        public SADEPORepository(Autofac.ILifetimeScope scope, IAdditionalSAINTTablesRepository additionalSAINTTablesRepository)
+        public SADEPORepository(ILifetimeScope scope, IAdditionalSAINTTablesRepository additionalSAINTTablesRepository)
         {
             _scope = scope;
             _additionalSAINTTablesRepository = additionalSAINTTablesRepository;
@@ -42,7 +42,7 @@ namespace Repository.SADEPORepository
                                                                         .Take(30)
                                                                         .ToList());
 
-                    // The count is taken before paging: it is the number of all matching warehouses.
+                    // The count is of the query without paging: it is the number of all matching warehouses.
                     var bulkNumber = query.Count();
 
                     return (warehouses, bulkNumber);

@@ -7,9 +7,9 @@ namespace Repository.SAESTARepository
 {
     public class SAESTARepository : ISAESTARepository
     {
-        private readonly Autofac.ILifetimeScope _scope;
+        private readonly ILifetimeScope _scope;
 
-        public SAESTARepository(Autofac.ILifetimeScope scope)
+        public SAESTARepository(ILifetimeScope scope)
         {
             _scope = scope;
         }

@@ -55,7 +55,7 @@ namespace Repository.SAFACTRepository
         public (ICollection<SAFACTEntity> facturas, int cantidad) GetAllDocumentsByDocumentTypeAndFilter(string tipoFac, int branchID, int skip, string filter)
         {
             using var scope = _scope.BeginLifetimeScope();
-            var _contextDC = scope.Resolve<ApplicationDbContext>();
+            var dbContext = scope.Resolve<ApplicationDbContext>();
 
             try
             {
@@ -67,13 +67,13 @@ namespace Repository.SAFACTRepository
 	                                ON SD.CodUbic = SD01.CodUbic
                                 WHERE ISNULL(Sucursal, 0) = @p0";
 
-                List<string> branchWarehouses = _contextDC.Database.SqlQueryRaw<string>(sqlAlmacenes, branchID).ToList();
+                List<string> branchWarehouses = dbContext.Database.SqlQueryRaw<string>(sqlAlmacenes, branchID).ToList();
 
                 // A null or empty filter matches every row. Otherwise it does a case-insensitive
                 // substring match on number, client, description and vendor, with null columns
                 // treated as empty. Pages hold 40 rows ordered by FechaE, so skip 80 returns rows
                 // 81 to 120.
-                var transferencias = _contextDC.SAFACT.Where(e => e.TipoFac == "E" && branchWarehouses.Contains(e.CodUbic) && (filter == null || filter == "" || (e.NumeroD??string.Empty).ToLower().Contains(filter.ToLower())
+                var transferencias = dbContext.SAFACT.Where(e => e.TipoFac == "E" && branchWarehouses.Contains(e.CodUbic) && (filter == null || filter == "" || (e.NumeroD??string.Empty).ToLower().Contains(filter.ToLower())
                 || (e.CodClie ?? string.Empty).ToLower().Contains(filter.ToLower())
                 || (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower())
                 || (e.CodVend ?? string.Empty).ToLower().Contains(filter.ToLower()))).
@@ -82,8 +82,8 @@ namespace Repository.SAFACTRepository
 
                 foreach (var factura in transferencias)
                 {
-                    factura.InvoiceItems = _contextDC.SAITEMFAC.Where(e => e.NumeroD == factura.NumeroD && e.TipoFac == tipoFac).ToList();
-                    factura.Serials = _contextDC.SASEPRFAC.Where(e => e.NumeroD == factura.NumeroD && e.TipoFac == tipoFac).ToList();
+                    factura.InvoiceItems = dbContext.SAITEMFAC.Where(e => e.NumeroD == factura.NumeroD && e.TipoFac == tipoFac).ToList();
+                    factura.Serials = dbContext.SASEPRFAC.Where(e => e.NumeroD == factura.NumeroD && e.TipoFac == tipoFac).ToList();
                 }
 
                 // This is the size of the current page (at most 40), not the total number of
@@ -103,16 +103,16 @@ namespace Repository.SAFACTRepository
         public SAFACTEntity GetDocumentsByDocumentTypeAndInvoiceNumber(string tipoFac, string numeroD)
         {
             using var scope = _scope.BeginLifetimeScope();
-            var _contextDC = scope.Resolve<ApplicationDbContext>();
+            var dbContext = scope.Resolve<ApplicationDbContext>();
 
             try
             {
                 // When no document matches, invoice is null, the next line throws, and the catch
                 // block returns null.
-                var invoice = _contextDC.SAFACT.Where(e => e.TipoFac == tipoFac && e.NumeroD == numeroD).FirstOrDefault()!;
+                var invoice = dbContext.SAFACT.Where(e => e.TipoFac == tipoFac && e.NumeroD == numeroD).FirstOrDefault()!;
 
-                invoice.InvoiceItems = _contextDC.SAITEMFAC.Where(e => e.NumeroD == invoice.NumeroD && e.TipoFac == tipoFac).ToList();
-                invoice.Serials = _contextDC.SASEPRFAC.Where(e => e.NumeroD == invoice.NumeroD && e.TipoFac == tipoFac).ToList();
+                invoice.InvoiceItems = dbContext.SAITEMFAC.Where(e => e.NumeroD == invoice.NumeroD && e.TipoFac == tipoFac).ToList();
+                invoice.Serials = dbContext.SASEPRFAC.Where(e => e.NumeroD == invoice.NumeroD && e.TipoFac == tipoFac).ToList();
 
                 return invoice;
             }

@@ -120,16 +120,16 @@ namespace Repository.SAPROVRepository
                             || (e.ID3 ?? string.Empty).ToLower().Contains(filter.ToLower()))
                             && (!onlyWithBalance || e.Saldo > 0));
 
-                    // The count is taken before paging: it is the number of all matching providers.
+                    // The count is of the query without paging: it is the number of all matching providers.
                     int totalCount = await query.CountAsync();
-                    List<SAPROVEntity> provSQL = await query
+                    List<SAPROVEntity> providers = await query
                         .OrderBy(e => e.CodProv)
                         .AsQueryable()
                         .Skip(skip)
                         .Take(take)
                         .ToListAsync();
 
-                    return (Data: provSQL, TotalCount: totalCount, success: true, errorMessage: "");
+                    return (Data: providers, TotalCount: totalCount, success: true, errorMessage: "");
                 }
                 catch (Exception ex)
                 {
@@ -154,8 +154,8 @@ namespace Repository.SAPROVRepository
                     try
                     {
                         // A code with no match still reports success, with provider set to null.
-                        var SQLData = await dbContext.SAPROV.FirstOrDefaultAsync(e => e.CodProv == codProv);
-                        return (SQLData, true, "");
+                        var provider = await dbContext.SAPROV.FirstOrDefaultAsync(e => e.CodProv == codProv);
+                        return (provider, true, "");
                     }
                     catch (Exception e)
                     {

@@ -13,7 +13,7 @@ namespace Repository.SATARJRepository
         /// <summary>
         /// Each call begins a child scope from this one, keeping the DbContext local to the call.
         /// </summary>
-        private ILifetimeScope _scope { get; set; }
+        private readonly ILifetimeScope _scope;
 
         public SATARJRepository(ILifetimeScope scope)
         {

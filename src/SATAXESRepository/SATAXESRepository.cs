@@ -31,9 +31,9 @@ namespace Repository.SATAXESRepository
             {
                 // A row passes the sale or purchase test when its flag is 1 or equals the given
                 // value, so passing 1 accepts any tax. Only active withholding taxes are returned.
-                List<SATAXESEntity> satataxesEntity = await dbContext.SATAXES.Where(e => (string.IsNullOrEmpty(filter) || ((e.CodTaxs.ToLower().Contains(filter.ToLower())) || (e.Descrip.ToLower().Contains(filter.ToLower())))) && (e.EsTaxVenta == 1 || e.EsTaxVenta == esTaxVta) && (e.EsTaxCompra == 1 || e.EsTaxCompra == esTaxCompra) && e.EsReten == 1 && e.Activo == 1).ToListAsync();
+                List<SATAXESEntity> satataxesCollection = await dbContext.SATAXES.Where(e => (string.IsNullOrEmpty(filter) || ((e.CodTaxs.ToLower().Contains(filter.ToLower())) || (e.Descrip.ToLower().Contains(filter.ToLower())))) && (e.EsTaxVenta == 1 || e.EsTaxVenta == esTaxVta) && (e.EsTaxCompra == 1 || e.EsTaxCompra == esTaxCompra) && e.EsReten == 1 && e.Activo == 1).ToListAsync();
 
-                return (satataxesEntity, true, string.Empty);
+                return (satataxesCollection, true, string.Empty);
             }
             catch (Exception ex)
             {

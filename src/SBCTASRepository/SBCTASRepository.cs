@@ -64,9 +64,9 @@ namespace Repository.SBCTASRepository
             {
                 // Takes 11 rows with no OrderBy, so paging order is whatever the database returns;
                 // an empty filter matches every movement account.
-                List<SBCTASEntity> sbctasEntity = await dbContext.SBCTAS.Where(e => (string.IsNullOrEmpty(filter) || ((e.Descripcion.ToLower().Contains(filter.ToLower())) || (e.CodCta.ToLower().Contains(filter.ToLower())))) && (!type.HasValue || e.EsBanco == type) && e.CtaMov == 1).Skip(skip).Take(11).ToListAsync();
+                List<SBCTASEntity> sbctasCollection = await dbContext.SBCTAS.Where(e => (string.IsNullOrEmpty(filter) || ((e.Descripcion.ToLower().Contains(filter.ToLower())) || (e.CodCta.ToLower().Contains(filter.ToLower())))) && (!type.HasValue || e.EsBanco == type) && e.CtaMov == 1).Skip(skip).Take(11).ToListAsync();
 
-                return (sbctasEntity, true, string.Empty);
+                return (sbctasCollection, true, string.Empty);
             }
             catch (Exception ex)
             {

@@ -5,7 +5,7 @@ using Repository.DBContextFolder;
 namespace Repository.Tests
 {
     /// <summary>
-    /// The job "connect through Application.cfg": the file is made with openssl as the README says.
+    /// Connecting through Application.cfg: the file is made with openssl as the README says.
     /// The tests that write the file share its one path, so they run one after the other.
     /// </summary>
     [Collection(ConfigFileCollection)]
