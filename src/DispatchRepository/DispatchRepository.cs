@@ -52,7 +52,7 @@ namespace Repository.DispatchRepository
                         .Skip(skip)
                         .Take(40)
                         .ToList();
-                    // The count is of the query without paging: it is the number of all matching documents.
+                    // The count is of the unpaged query: it is the number of all matching documents.
                     var count = query.Count();
 
                     return (documents, count);

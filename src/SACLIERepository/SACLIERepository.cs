@@ -108,7 +108,7 @@ namespace Repository.SACLIERepository
                             || (e.ID3 ?? string.Empty).ToLower().Contains(filter.ToLower()))
                             && (!onlyWithBalance || e.Saldo > 0));
 
-                    // The count is of the query without paging: it is the number of all matching clients.
+                    // The count is of the unpaged query: it is the number of all matching clients.
                     int totalCount = await query.CountAsync();
                     List<SACLIEEntity> clients = await query
                         .OrderBy(e => e.CodClie)

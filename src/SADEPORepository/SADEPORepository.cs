@@ -42,7 +42,7 @@ namespace Repository.SADEPORepository
                                                                         .Take(30)
                                                                         .ToList());
 
-                    // The count is of the query without paging: it is the number of all matching warehouses.
+                    // The count is of the unpaged query: it is the number of all matching warehouses.
                     var bulkNumber = query.Count();
 
                     return (warehouses, bulkNumber);

@@ -90,7 +90,7 @@ public class SAPRODRepository(ILifetimeScope scope) : ISAPRODRepository
                 .Take(40)
                 .ToList();
 
-            // The count is of the query without paging: it is the number of all matching products.
+            // The count is of the unpaged query: it is the number of all matching products.
             var allActiveProductsCount = query.Count();
 
             return (allActiveProducts, allActiveProductsCount);

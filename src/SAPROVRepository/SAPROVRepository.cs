@@ -120,7 +120,7 @@ namespace Repository.SAPROVRepository
                             || (e.ID3 ?? string.Empty).ToLower().Contains(filter.ToLower()))
                             && (!onlyWithBalance || e.Saldo > 0));
 
-                    // The count is of the query without paging: it is the number of all matching providers.
+                    // The count is of the unpaged query: it is the number of all matching providers.
                     int totalCount = await query.CountAsync();
                     List<SAPROVEntity> providers = await query
                         .OrderBy(e => e.CodProv)

@@ -65,7 +65,7 @@ namespace Repository.SASERVRepository
                 var query = dbContext.SASERV.Where(e => e.Activo == 1 && e.EsVenta == 1 && (string.IsNullOrEmpty(filter) || (e.CodServ ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip2 ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip3 ?? string.Empty).ToLower().Contains(filter.ToLower())));
                 ObservableCollection<SASERVEntity> sasservCol = new ObservableCollection<SASERVEntity>(await query.OrderBy(e => e.CodServ).Skip(skip).Take(30).ToListAsync());
 
-                // The count is of the query without paging: it is the number of all matching services.
+                // The count is of the unpaged query: it is the number of all matching services.
                 int count = await query.CountAsync();
                 if (count > 0)
                 {

@@ -46,7 +46,7 @@ namespace Repository.SAVENDRepository
                     .SAVEND
                     .Where(e => string.IsNullOrEmpty(filter) || (e.CodVend ?? string.Empty).ToLower().Contains(filter.ToLower()) || (e.Descrip ?? string.Empty).ToLower().Contains(filter.ToLower()));
 
-                // The count is of the query without paging: it is the number of all matching sellers.
+                // The count is of the unpaged query: it is the number of all matching sellers.
                 int count = await query.CountAsync();
                 List<SAVENDEntity> savendCollection = await query
                     .OrderBy(e => e.CodVend)
